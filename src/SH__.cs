@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Windows.Forms;
 using CYQ.Data;
 using Newtonsoft.Json;
@@ -22,6 +23,11 @@ namespace CompanyServer
         private IContainer components = null;
 
         public CacheManage cache = CacheManage.Instance;
+        //外部服务地址，见 App.config
+        static readonly string SmsGateway = ConfigurationManager.AppSettings["SmsGateway"];
+        static readonly string ChatRobot = ConfigurationManager.AppSettings["ChatRobot"];
+        static readonly string FeverInfo = ConfigurationManager.AppSettings["FeverInfo"];
+        static readonly string DataSyncApi = ConfigurationManager.AppSettings["DataSyncApi"];
         int 执行间隔 = 0;
         DateTime nextDatetime = new DateTime();
         string con = "";

@@ -17,6 +17,7 @@ using CYQ.Data.Table;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Net;
@@ -55,6 +56,10 @@ namespace CompanyServer
         /// and SendWx empties the table.
         /// </summary>
         private static string CurrentTableName = "adf_wxaccesstoken";
+        /// <summary>
+        /// Base address of the WeChat API, from App.config.
+        /// </summary>
+        static readonly string WeChatApi = ConfigurationManager.AppSettings["WeChatApi"];
         public static void SendMessage(string con)
         {
             // Turns off CYQ.Data's automatic caching before any query in this run.
@@ -192,7 +197,7 @@ namespace CompanyServer
                 }
 
                 var access_token = tk.access_token;
-                String url = String.Format("https://api.weixin.qq.com/cgi-bin/message/template/send?access_token={0}", access_token);
+                String url = String.Format(WeChatApi + "/cgi-bin/message/template/send?access_token={0}", access_token);
 
                 // msgcontent is inserted as raw JSON members after url, so it must hold something
                 // like "data":{...} without outer braces; with content "data":{} the body becomes
@@ -340,7 +345,7 @@ namespace CompanyServer
                 }
                 if (flag == false)
                 {
-                    string strUrl = String.Format("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appId, appSecret);//获取access_token
+                    string strUrl = String.Format(WeChatApi + "/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appId, appSecret);//获取access_token
                     // The secret is replaced with asterisks before the URL is logged.
                     LogHelper.WriteLog(strUrl.Replace(appSecret, "******"), logpath);
                     string jsonToken = GetJsonStr(strUrl);

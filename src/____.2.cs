@@ -1,6 +1,4 @@
 using Adf.Core.Entity;
-using CompanyServer.Model.LogModel;
-using CompanyServer.Model.StudentModel;
 using CYQ.Data;
 using System;
 using CYQ.Data.Table;
@@ -179,7 +177,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);
@@ -376,7 +374,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);
@@ -577,7 +575,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);

@@ -6,20 +6,16 @@ using CYQ.Data.Cache;
 using CYQ.Data.Tool;
 using CYQ.Data;
 
-using DevExpress.XtraGrid;
 using CYQ.Data.Table;
 
-using Title2 = Adf.Core.Entity.Title;
 using Adf.Core;
 using Newtonsoft.Json;
 using CYQ.Data.SQL;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Windows;
 using Adf.Core.Entity;
 using System.Data;
 using System.Web;
-using EasySms2WangYi.lib;
 
 namespace CompanyServer
 {
@@ -192,7 +188,7 @@ namespace CompanyServer
                                 string restr = string.Empty;
                                 try
                                 {
-                                    restr = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", getpara);
+                                    restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                     rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                     maction.Set("batchId", rootobj.batchId);
                                     maction.Set("code", rootobj.code);
@@ -391,7 +387,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         string restr = string.Empty;
                                         try
                                         {
-                                            restr = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", getpara);
+                                            restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                             rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                             maction.Set("batchId", rootobj.batchId);
                                             maction.Set("code", rootobj.code);
@@ -485,7 +481,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         string restr = string.Empty;
                                         try
                                         {
-                                            restr = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", getpara);
+                                            restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                             rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                             maction.Set("batchId", rootobj.batchId);
                                             maction.Set("code", rootobj.code);
@@ -696,7 +692,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 string restr = string.Empty;
                                 try
                                 {
-                                    restr = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", getpara);
+                                    restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                     rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                     maction.Set("batchId", rootobj.batchId);
                                     maction.Set("code", rootobj.code);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Text;
-using Adf.ServiceProxy;
 using System.ServiceModel.Channels;
 using System.Net;
 using System.Windows.Forms;
@@ -19,7 +18,6 @@ namespace CompanyServer
 {
     public partial class 上海直报 : Form  
     {
-        public CYQ.Data.Cache.CacheManage cache;
         //终止
         public void DoClosedLoopTSent(string conn, string message)
         {
@@ -92,7 +90,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 string result = string.Empty;
                                 try
                                 {
-                                    result = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param1);
+                                    result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
 
                                     rt = JsonConvert.DeserializeObject<Root>(result);                                  
                                     action.Set("batchId", rt.batchId);
@@ -210,7 +208,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 string result = string.Empty;
                                 try
                                 {
-                                    result = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param1);
+                                    result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
 
                                     rt = JsonConvert.DeserializeObject<Root>(result);                                   
                                     action.Set("batchId", rt.batchId);
@@ -286,7 +284,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                     {
                         string str = System.Web.HttpUtility.UrlEncode("短信即将在2分钟后发送", Encoding.Default);
                         string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, str);
-                        string result = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param1);
+                        string result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
                     }
 
                     //发送时间
@@ -329,7 +327,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                     string result = string.Empty;
                                     try
                                     {
-                                        result = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param1);
+                                        result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
                                         rt = JsonConvert.DeserializeObject<Root>(result);                                        
                                         action.Set("batchId", rt.batchId);
                                         action.Set("code", rt.code);
@@ -361,7 +359,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
 
                         string param = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, System.Web.HttpUtility.UrlEncode("短信发送成功", Encoding.Default));
 
-                            HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", param);
+                            HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
 
                             action.ResetTable("report_timingsend");
                             action.Set("sendstatus", 1);

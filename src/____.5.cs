@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using CYQ.Data;
 using CYQ.Data.Table;
 using CYQ.Data.Tool;
-using CYQ.Data.Orm;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using System.ServiceModel;

@@ -8,9 +8,6 @@ namespace CompanyServer
     using CYQ.Data.Cache;
     using CYQ.Data.Table;
     using CYQ.Data.Tool;
-    using DevExpress.XtraBars;
-    using DevExpress.XtraEditors;
-    using DevExpress.XtraLayout;
     using Newtonsoft.Json;
     using System;
     using System.Data;
@@ -70,7 +67,7 @@ namespace CompanyServer
                         string json = string.Empty;
                         try
                         {
-                            json = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", paramStr);
+                            json = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", paramStr);
                             
                             root = JsonConvert.DeserializeObject<Root>(json);
                             action.Set("batchId", root.batchId);
@@ -103,6 +100,167 @@ namespace CompanyServer
         {
             MDataTable dayList = this.GetDayList(this.con, typeindex);
             this.ReportInAll(dayList, typeindex, groupstr);
+        }
+
+        /// <summary>
+        /// 当天统计。0、5、7：短信日报，每区一行 message，再一行全市合计，5、7 再加一行全市午检打卡合计；
+        /// 9 上报统计、8 午检打卡统计：每区一行，再加幼儿园/托育点、中小学、全市三行合计，列位合 ExcelHelper.ToSaveExcel
+        /// （第 3 至倒数第 4 列及第 5 列为数字，合计行标签占第 1、2 列，首个数字占第 3、4 列）；
+        /// 10 每区当天发热缺课的处置闭环数，11 尚未处置的发热缺课明细；其他为空表。
+        /// 已报、已打卡以 GetNotTimelyList 的 ReportStatus、GetCensusList 的 isSiginStr 为准。
+        /// </summary>
+        public MDataTable GetDayList(string conn, int typeindex)
+        {
+            MDataTable table = new MDataTable();
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            int recordCount = 0;
+            int pageCount = 0;
+            MDataTable counties;
+            using (MAction action = new MAction("report_county", conn))
+            {
+                counties = action.Select("1=1 order by countycode");
+            }
+            if (typeindex == 10 || typeindex == 11)
+            {
+                MDataTable fever;
+                using (MAction action = new MAction("select s.CountyName,s.SchoolName,a.StudentName,a.AbsenceDate,m.DealStatus from report_student_absence a inner join report_school s on a.SchoolCode=s.SchoolCode inner join Report_Student_Absence_Management m on a.AbsenceCode=m.AbsenceCode where a.AbsenceDate=@date and a.Symptom like '%发热%'", conn))
+                {
+                    action.SetPara("date", today);
+                    fever = action.Select();
+                }
+                foreach (MDataRow county in counties.Rows)
+                {
+                    string countyname = county.Get<string>("countyname", "");
+                    int dealcount = 0;
+                    int nodealcount = 0;
+                    foreach (MDataRow dr in fever.Rows)
+                    {
+                        if (dr.Get<string>("CountyName", "") != countyname)
+                        {
+                            continue;
+                        }
+                        if (!string.IsNullOrEmpty(dr.Get<string>("DealStatus", "")))
+                        {
+                            dealcount++;
+                            continue;
+                        }
+                        nodealcount++;
+                        if (typeindex == 11)
+                        {
+                            MDataRow detail = new MDataRow();
+                            detail.Set("CountyName", countyname);
+                            detail.Set("SchoolName", dr.Get<string>("SchoolName", ""));
+                            detail.Set("StudentName", dr.Get<string>("StudentName", ""));
+                            detail.Set("AbsenceDate", dr.Get<string>("AbsenceDate", ""));
+                            table.Rows.Add(detail);
+                        }
+                    }
+                    if (typeindex == 10)
+                    {
+                        MDataRow row = new MDataRow();
+                        row.Set("CountyName", countyname);
+                        row.Set("fevercount", dealcount + nodealcount);
+                        row.Set("dealcount", dealcount);
+                        row.Set("nodealcount", nodealcount);
+                        table.Rows.Add(row);
+                    }
+                }
+                return table;
+            }
+            if (typeindex == 8 || typeindex == 9)
+            {
+                MDataTable schools = typeindex == 8
+                    ? GetCensusList(conn, "", "", "", "", "", new string[] { today }, "", 1, 0, "", ref recordCount, ref pageCount)
+                    : GetNotTimelyList(conn, today, "", "", 1, 0, "", ref recordCount, ref pageCount);
+                string column = typeindex == 8 ? "isSiginStr" : "ReportStatus";
+                string done = typeindex == 8 ? "已午检打卡" : "已报";
+                string late = typeindex == 8 ? "未及时午检打卡" : "未及时报告";
+                int rowno = 1;
+                foreach (MDataRow county in counties.Rows)
+                {
+                    string countyname = county.Get<string>("countyname", "");
+                    AddDayRow(table, (rowno++).ToString(), countyname, DayCount(schools, column, done, late, countyname, null));
+                }
+                AddDayRow(table, "", "幼儿园/托育点", DayCount(schools, column, done, late, null, true));
+                AddDayRow(table, "", "中小学", DayCount(schools, column, done, late, null, false));
+                AddDayRow(table, "", "全市", DayCount(schools, column, done, late, null, null));
+                return table;
+            }
+            if (typeindex == 0 || typeindex == 5 || typeindex == 7)
+            {
+                MDataTable schools = GetNotTimelyList(conn, today, "", "", 1, 0, "", ref recordCount, ref pageCount);
+                foreach (MDataRow county in counties.Rows)
+                {
+                    string countyname = county.Get<string>("countyname", "");
+                    int[] counts = DayCount(schools, "ReportStatus", "已报", "未及时报告", countyname, null);
+                    AddDayMessage(table, countyname + "：应报" + counts[0] + "所，已报" + (counts[3] + counts[4]) + "所，未报" + counts[1] + "所；");
+                }
+                int[] all = DayCount(schools, "ReportStatus", "已报", "未及时报告", null, null);
+                AddDayMessage(table, "全市应报" + all[0] + "所，已报" + (all[3] + all[4]) + "所，未报" + all[1] + "所。");
+                if (typeindex != 0)
+                {
+                    MDataTable signin = GetCensusList(conn, "", "", "", "", "", new string[] { today }, "", 1, 0, "", ref recordCount, ref pageCount);
+                    int[] signs = DayCount(signin, "isSiginStr", "已午检打卡", "未及时午检打卡", null, null);
+                    AddDayMessage(table, "全市应午检打卡" + signs[0] + "所，已打卡" + (signs[3] + signs[4]) + "所，未打卡" + signs[1] + "所。");
+                }
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// 学校数、未报、其中幼儿园/托育点未报、未及时、按时已报；countyname 为 null 时全市，
+        /// kindergarten 为 true 只计幼儿园/托育点，false 只计其他学校，null 全计。
+        /// </summary>
+        private static int[] DayCount(MDataTable schools, string column, string done, string late, string countyname, bool? kindergarten)
+        {
+            int[] counts = new int[5];
+            foreach (MDataRow school in schools.Rows)
+            {
+                string typename = school.Get<string>("SchoolTypeName", "");
+                bool iskindergarten = typename == "幼儿园" || typename == "托育点";
+                if ((countyname != null && school.Get<string>("CountyName", "") != countyname) || (kindergarten != null && kindergarten != iskindergarten))
+                {
+                    continue;
+                }
+                string status = school.Get<string>(column, "");
+                counts[0]++;
+                if (status == done)
+                {
+                    counts[4]++;
+                }
+                else if (status == late)
+                {
+                    counts[3]++;
+                }
+                else
+                {
+                    counts[1]++;
+                    counts[2] += iskindergarten ? 1 : 0;
+                }
+            }
+            return counts;
+        }
+
+        private static void AddDayRow(MDataTable table, string rowno, string label, int[] counts)
+        {
+            MDataRow row = new MDataRow();
+            row.Set("rowno", rowno);
+            row.Set("CountyName", label);
+            row.Set("allcount", counts[0]);
+            row.Set("nocount", counts[1]);
+            row.Set("nokindergarten", counts[2]);
+            row.Set("latecount", counts[3]);
+            row.Set("donecount", counts[4]);
+            row.Set("reportcount", counts[3] + counts[4]);
+            row.Set("reportrate", counts[0] == 0 ? "" : ((counts[3] + counts[4]) * 100.0 / counts[0]).ToString("0.0") + "%");
+            table.Rows.Add(row);
+        }
+
+        private static void AddDayMessage(MDataTable table, string message)
+        {
+            MDataRow row = new MDataRow();
+            row.Set("message", message);
+            table.Rows.Add(row);
         }
 
         public ExeMsgInfo ReportInAll(MDataTable dtInfo, int typeindex = 0, string groupstr = "")
@@ -143,7 +301,7 @@ namespace CompanyServer
                     string[] strArray = groupstr.Split(new char[] { ',' });
                     foreach (string str6 in strArray)
                     {
-                        string str7 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str6 + "&type=jpg", filename, "");
+                        string str7 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str6 + "&type=jpg", filename, "");
                         LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报明细图片返回值：" + str7, Application.StartupPath + "/log");
                     }
                 }
@@ -177,7 +335,7 @@ namespace CompanyServer
                     string[] strArray3 = groupstr.Split(new char[] { ',' });
                     foreach (string str11 in strArray3)
                     {
-                        string str12 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str11 + "&type=jpg", str10, "");
+                        string str12 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str11 + "&type=jpg", str10, "");
                         LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检明细图片返回值：" + str12, Application.StartupPath + "/log");
                     }
                 }
@@ -209,7 +367,7 @@ namespace CompanyServer
                     string[] strArray4 = groupstr.Split(new char[] { ',' });
                     foreach (string str16 in strArray4)
                     {
-                        string str17 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str16 + "&type=jpg", str15, "");
+                        string str17 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str16 + "&type=jpg", str15, "");
                         LogHelper.WriteLog(System.DateTime.Now.ToString() + "聚集发热返回值：" + str17, Application.StartupPath + "/log");
                     }
                 }
@@ -238,7 +396,7 @@ namespace CompanyServer
                     string[] strArray5 = groupstr.Split(new char[] { ',' });
                     foreach (string str21 in strArray5)
                     {
-                        string str22 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str21 + "&type=jpg", str20, "");
+                        string str22 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str21 + "&type=jpg", str20, "");
                         LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检打卡报表返回值：" + str22, Application.StartupPath + "/log");
                     }
                 }
@@ -268,7 +426,7 @@ namespace CompanyServer
                     string[] strArray6 = groupstr.Split(new char[] { ',' });
                     foreach (string str27 in strArray6)
                     {
-                        string str28 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str27 + "&type=jpg", str26, "");
+                        string str28 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str27 + "&type=jpg", str26, "");
                         LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报统计表返回值：" + str28, Application.StartupPath + "/log");
                     }
                 }
@@ -300,7 +458,7 @@ namespace CompanyServer
                         string[] strArray7 = groupstr.Split(new char[] { ',' });
                         foreach (string str33 in strArray7)
                         {
-                            string str34 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str33 + "&type=jpg", str32, "");
+                            string str34 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str33 + "&type=jpg", str32, "");
                             LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str34, Application.StartupPath + "/log");
                         }
                     }
@@ -321,7 +479,7 @@ namespace CompanyServer
                         string[] strArray8 = groupstr.Split(new char[] { ',' });
                         foreach (string str36 in strArray8)
                         {
-                            string str37 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str36 + "&type=jpg", str35, "");
+                            string str37 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str36 + "&type=jpg", str35, "");
                             LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str37, Application.StartupPath + "/log");
                         }
                     }
@@ -330,7 +488,7 @@ namespace CompanyServer
                         string[] strArray9 = groupstr.Split(new char[] { ',' });
                         foreach (string str38 in strArray9)
                         {
-                            string str39 = ServerClass.HttpPostByFile("http://203.0.113.20:31999/room/send/file?room=" + str38 + "&type=xls&fileName=发热处置闭环情况(日报)" + System.DateTime.Now.ToString("yyyy-MM-dd:hh:mm"), Application.StartupPath + "/upload/" + str29, "");
+                            string str39 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str38 + "&type=xls&fileName=发热处置闭环情况(日报)" + System.DateTime.Now.ToString("yyyy-MM-dd:hh:mm"), Application.StartupPath + "/upload/" + str29, "");
                             LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str39, Application.StartupPath + "/log");
                         }
                     }

@@ -173,7 +173,7 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
                         dic.Add("dealStatusName", item.Get<string>("dealStatusName", ""));
                         dic.Add("status", 0);
                         dic.Add("updateTime", DateTime.Now);
-                        string response = PostByCode("https://datasyncapi.example/api/YbqqDetails", access_token, dic);
+                        string response = PostByCode(DataSyncApi + "/api/YbqqDetails", access_token, dic);
                         RootSuccess rs = JsonConvert.DeserializeObject<RootSuccess>(response);
                     }
                 }
@@ -207,7 +207,7 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
                     foreach (CYQ.Data.Table.MDataRow item in dt.Rows)
                     {
                         vnumber = ByteToHexString(item.Get<byte[]>("delversions"), (item.Get<byte[]>("delversions")).Length);
-                        string response = DeleteByCode("https://datasyncapi.example/api/YbqqDetails/Deleted/" + item.Get<string>("AbsenceCode", ""), access_token, "");
+                        string response = DeleteByCode(DataSyncApi + "/api/YbqqDetails/Deleted/" + item.Get<string>("AbsenceCode", ""), access_token, "");
                         RootSuccess rs = JsonConvert.DeserializeObject<RootSuccess>(response);
                     }
                 }

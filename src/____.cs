@@ -1,4 +1,3 @@
-using DevExpress.XtraEditors;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -6,10 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Net.Mail;
-using DevExpress.XtraBars;
-using Adf.Core.BizLib.XnzBasic;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid;
 using CYQ.Data;
 using Adf.Core.Util;
 using Aspose.Cells;
@@ -19,7 +14,6 @@ using System.ServiceModel;
 using CYQ.Data.Table;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
-using DevExpress.Utils;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using System.Web.Util;
@@ -31,7 +25,7 @@ namespace CompanyServer
     {
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            string a = HttpGet2("https://shgxjk.shec.edu.cn/edu_health/api/GetfeverInfo.jsp", "");
+            string a = HttpGet2(FeverInfo + "/edu_health/api/GetfeverInfo.jsp", "");
             GXResult GXfeverInfo = JsonConvert.DeserializeObject<GXResult>(a);
             string GXfeverInfo2 = DeAES(GXfeverInfo.items.ToString(), "AES_KEY_16_CHARS");
             DoAtuoLoopTSent(con);

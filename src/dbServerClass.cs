@@ -161,7 +161,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 string backs = string.Empty;
                                 try
                                 {
-                                    backs = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", addStringx);
+                                    backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                     back001 = JsonConvert.DeserializeObject<Root>(backs);
                                     Action.Set("batchId", back001.batchId);
                                     Action.Set("code", back001.code);
@@ -325,7 +325,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         string backs = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", addStringx);
+                                            backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                             back001 = JsonConvert.DeserializeObject<Root>(backs);
                                             Action.Set("batchId", back001.batchId);
                                             Action.Set("code", back001.code);
@@ -417,7 +417,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         string backs = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", addStringx);
+                                            backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                             back001 = JsonConvert.DeserializeObject<Root>(backs);
                                             Action.Set("batchId", back001.batchId);
                                             Action.Set("code", back001.code);
@@ -593,7 +593,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             string backs = string.Empty;
                             try
                             {
-                                backs = HttpGet2("http://203.0.113.10:8082/api/http/SendSmsMessage", addStringx);
+                                backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                 back001 = JsonConvert.DeserializeObject<Root>(backs);
                                 Action.Set("batchId", back001.batchId);
                                 Action.Set("code", back001.code);
