@@ -73,6 +73,7 @@ namespace CompanyServer
             this.关闭所有窗口ToolStripMenuItem.Name = "关闭所有窗口ToolStripMenuItem";
             this.关闭所有窗口ToolStripMenuItem.Size = new System.Drawing.Size(218, 34);
             this.关闭所有窗口ToolStripMenuItem.Text = "关闭所有窗口";
+            this.关闭所有窗口ToolStripMenuItem.Click += new System.EventHandler(this.关闭所有窗口ToolStripMenuItem_Click);
             // 
             // menuStrip1
             // 

@@ -149,6 +149,18 @@ namespace CompanyServer
         }
 
 
+        /// <summary>
+        /// Closes every open screen; childform_FormClosed then takes each out of OpenForms and the
+        /// 窗口 menu.
+        /// </summary>
+        private void 关闭所有窗口ToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            foreach (Form item in OpenForms.ToArray())
+            {
+                item.Close();
+            }
+        }
+
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
         }

@@ -29,6 +29,7 @@ namespace CompanyServer
             GXResult GXfeverInfo = JsonConvert.DeserializeObject<GXResult>(a);
             string GXfeverInfo2 = DeAES(GXfeverInfo.items.ToString(), "AES_KEY_16_CHARS");
             DoAtuoLoopTSent(con);
+            ServerClass.SendMessage(con);
             if ((System.DateTime.Now.Minute == 0 || System.DateTime.Now.Minute == 5 || System.DateTime.Now.Minute == 15 || System.DateTime.Now.Minute == 30 || System.DateTime.Now.Minute == 45))
             {
                 string time1 = string.Empty;
@@ -754,6 +755,7 @@ namespace CompanyServer
                         }
                     }
                 }
+                seleseedling();
                 DoQLetterAllSent(con, phone_cc, message1);
             }
         }

@@ -32,7 +32,7 @@ namespace Adf.Core.Util
                 {
                     Directory.CreateDirectory(folder);
                     string file = Path.Combine(folder, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-                    File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine, Encoding.UTF8);
+                    File.AppendAllText(file, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine, new UTF8Encoding(false));
                 }
             }
             catch (Exception)
