@@ -274,6 +274,9 @@ namespace CompanyServer
                 instream = response.GetResponseStream();
                 srRead = new StreamReader(instream, encoding);
                 string content = srRead.ReadToEnd();
+                // Closing the reader gives the connection back; left open, the third post to the
+                // same host waits for a free connection until it times out.
+                srRead.Close();
                 return content;
 
             }

@@ -148,6 +148,31 @@ namespace Tests
         public static readonly string Folder = Application.StartupPath;
 
         /// <summary>
+        /// Waits out the last seconds of a minute, for steps that must fall in the same minute.
+        /// </summary>
+        public static void AwayFromMinuteEnd()
+        {
+            while (DateTime.Now.Second >= 55)
+            {
+                Thread.Sleep(500);
+            }
+        }
+
+        public static string Setting(string key)
+        {
+            return ConfigurationManager.AppSettings[key];
+        }
+
+        /// <summary>
+        /// The 上海直报 screen, made as the menu makes it, on this thread (not shown).
+        /// </summary>
+        public static CompanyServer.上海直报 Screen()
+        {
+            DataTxt();
+            return new CompanyServer.上海直报();
+        }
+
+        /// <summary>
         /// data.txt beside the program with the 上海直报 connection (and what else is given).
         /// </summary>
         public static void DataTxt(string extra = "")
