@@ -17,8 +17,30 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
 namespace Tests
 {
+    internal static class TestDomain
+    {
+        /// <summary>
+        /// Under Mono, the first HttpUtility.UrlEncode that has work to do in an AppDomain other than
+        /// the first lets System.Web take over ConfigurationManager, which then no longer reads
+        /// Tests.dll.config (the program, in its own first domain, keeps its config). An encoder set
+        /// beforehand keeps System.Web from looking.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+        }
+    }
+
     public static class Db
     {
         public static readonly string Conn = ConfigurationManager.ConnectionStrings["Conn"].ConnectionString;
