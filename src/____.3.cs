@@ -336,6 +336,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                 {
                                    //获取剩余区督导的电话号码
                                    var area = item.Get<string>("CountyName", "");
+                                   strphone = string.Empty;
 
                                     var str = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='"+area.Replace("'", "''")+"' and usercode like'%ty'";
                                     maction.ResetTable(str);
@@ -432,6 +433,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                 {
                                     //获取剩余区督导的电话号码
                                     var area = item.Get<string>("CountyName", "");
+                                    strphone = string.Empty;
 
                                     var str = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='" + area.Replace("'", "''") + "' and usercode like'%ty'";
                                     maction.ResetTable(str);

@@ -319,6 +319,8 @@ namespace CompanyServer
                                         mact.Set("SeedlingName", DiseaseCode);
                                         mact.Set("StandardTypeName", StandardTypeName);
                                         mact.Set("SchoolCode", SchoolCode);
+                                        mact.Set("Grade", Grade);
+                                        mact.Set("Class", Class);
                                         mact.Set("SchoolNumber", myschool.Get<string>("SchoolNumber", ""));
                                         mact.Set("SchoolName", myschool.Get<string>("SchoolName", ""));
                                         mact.Set("CityName", myschool.Get<string>("CityName", ""));
@@ -430,6 +432,8 @@ namespace CompanyServer
                                         mact.Set("SeedlingName", DiseaseCode);
                                         mact.Set("StandardTypeName", StandardTypeName);
                                         mact.Set("SchoolCode", SchoolCode);
+                                        mact.Set("Grade", Grade);
+                                        mact.Set("Class", Class);
                                         mact.Set("SchoolNumber", myschool.Get<string>("SchoolNumber", ""));
                                         mact.Set("SchoolName", myschool.Get<string>("SchoolName", ""));
                                         mact.Set("CityName", myschool.Get<string>("CityName", ""));

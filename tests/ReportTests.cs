@@ -66,6 +66,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ReportListCountsPagesForNoneAnExactMultipleAndARemainder()
+        {
+            ThreeSchools();
+            using (上海直报 screen = App.Screen())
+            {
+                int count = 0;
+                int pages = 0;
+                Assert.Equal(3, screen.GetNotTimelyList(Db.Conn, Today, "", "", 1, 3, "", ref count, ref pages).Rows.Count);
+                Assert.Equal(new[] { 3, 1 }, new[] { count, pages });
+                MDataTable second = screen.GetNotTimelyList(Db.Conn, Today, "", "", 2, 2, "", ref count, ref pages);
+                Assert.Equal(new[] { 3, 2 }, new[] { count, pages });
+                Assert.Single(second.Rows);
+                screen.GetNotTimelyList(Db.Conn, Today, "静安区", "", 1, 2, "", ref count, ref pages);
+                Assert.Equal(new[] { 0, 0 }, new[] { count, pages });
+            }
+        }
+
+        [Fact]
         public void MissingReportsGoToTheGroupAsAPicture()
         {
             ThreeSchools();
