@@ -29,6 +29,8 @@ namespace Tests
                 string[] items = App.Ui(main, () => window.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
                 Assert.Equal(new[] { "", "关闭所有窗口", "1. 基础配置", "2. 安装服务" }, items);
                 Assert.Equal(2, App.Ui(main, () => main.MdiChildren.Length));
+                App.Ui(main, () => window.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "2. 安装服务").PerformClick());
+                Assert.Equal("安装服务", App.Ui(main, () => main.ActiveMdiChild.Name));
 
                 App.Ui(main, () => window.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "关闭所有窗口").PerformClick());
                 Assert.Empty(App.Ui(main, () => main.MdiChildren));

@@ -104,6 +104,28 @@ namespace Tests
         }
 
         [Fact]
+        public void SeedlingSummaryIsSavedWithItsTitleAndSentAsAPicture()
+        {
+            Db.Reset();
+            Db.Exec("insert into Report_Seedling (SeedlingCode, SeedlingClaim, SchoolName, DiseaseNumber, CreateDate) values ('m1', '校级发热聚集', '一中', 3, now()), ('m2', '班级聚集', '二中', 2, now())");
+            MDataTable seedlings;
+            using (CYQ.Data.MAction action = new CYQ.Data.MAction("Report_Seedling", Db.Conn))
+            {
+                seedlings = action.Select("1=1 order by SeedlingCode");
+            }
+            int mark = Services.Records("robot.jsonl").Count;
+            using (上海直报 screen = App.Screen())
+            {
+                screen.ReportInAll(seedlings, 6, "测试群");
+            }
+            Assert.Equal("测试群", (string)Services.Since("robot.jsonl", mark).Single()["room"]);
+            ISheet sheet = Newest(System.Web.HttpUtility.UrlEncode("聚集发热苗", System.Text.Encoding.UTF8) + "*.xls");
+            Assert.StartsWith("聚集性发热病例汇总", Row(sheet, 0, 1)[0]);
+            Assert.Equal(new[] { "m1", "校级发热聚集", "一中", "3" }, Row(sheet, 3, 26).Where((v, i) => i == 0 || i == 2 || i == 17 || i == 25));
+            Assert.Equal("二中", Row(sheet, 4, 18)[17]);
+        }
+
+        [Fact]
         public void FeverClosedLoopGoesToTheGroupAsTwoPicturesAndTheWorkbook()
         {
             ThreeSchools();
