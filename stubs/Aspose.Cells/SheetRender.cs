@@ -53,10 +53,14 @@ namespace Aspose.Cells.Rendering
             using (Graphics measureGraphics = Graphics.FromImage(measure))
             {
                 int[] widths = Enumerable.Repeat(60, columns).ToArray();
-                foreach (ICell cell in cells.Where(c => Merge(merges, c.RowIndex, c.ColumnIndex) == null))
+                foreach (ICell cell in cells)
                 {
-                    int width = (int)measureGraphics.MeasureString(formatter.FormatCellValue(cell), font).Width + 2 * Padding;
-                    widths[cell.ColumnIndex] = Math.Max(widths[cell.ColumnIndex], width);
+                    CellRangeAddress merge = Merge(merges, cell.RowIndex, cell.ColumnIndex);
+                    if (merge == null || merge.FirstColumn == merge.LastColumn)
+                    {
+                        int width = (int)measureGraphics.MeasureString(formatter.FormatCellValue(cell), font).Width + 2 * Padding;
+                        widths[cell.ColumnIndex] = Math.Max(widths[cell.ColumnIndex], width);
+                    }
                 }
                 int[] lefts = new int[columns + 1];
                 for (int c = 0; c < columns; c++)
