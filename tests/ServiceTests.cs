@@ -86,10 +86,12 @@ namespace Tests
             Db.Exec("insert into adf_wxcfg (appid, appsecret, isenabled) values ('wx-stand-in-app', 'wx-stand-in-secret', 1)");
             Db.Exec("insert into adf_wxaccesstoken (accesstoken, usetime, expiretime, tokengetdate, gettimes) values ('stale', 7200, @p0, @p1, 1)", DateTime.Now.AddHours(1), DateTime.Now.ToString("yyyy-MM-dd"));
             Db.Exec("insert into adf_messagecenter (sendcode, sendtype, wxopenid, wxtemplatecode, msgcontent, issend, createdatetime) values ('wx1', 2, 'openid-1', 'tpl-1', '\"data\":{}', 0, now())");
+            string log = Path.Combine(App.Folder, "log", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            int logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
             ServerClass.SendMessage(Db.Conn);
             Assert.Equal(0, Db.Count("select count(*) from adf_wxaccesstoken"));
             Assert.Equal(0, Db.Count("select issend from adf_messagecenter"));
-            Assert.Contains("发送失败", File.ReadAllText(Path.Combine(App.Folder, "log", DateTime.Now.ToString("yyyy-MM-dd") + ".log")));
+            Assert.Contains("【wx1】发送失败!", File.ReadAllText(log).Substring(logged));
 
             ServerClass.SendMessage(Db.Conn);
             Assert.Equal(1, Db.Count("select issend from adf_messagecenter"));
