@@ -20,6 +20,7 @@ namespace CompanyServer
         private Button 测试连接;
         private Button 保存;
         private IContainer components = null;
+        private string 已读类型;
 
         public 基础配置()
         {
@@ -29,13 +30,16 @@ namespace CompanyServer
 
         private void 读取连接()
         {
+            已读类型 = this.公司类型.Text.Trim();
             var sjk = ServerClass.ReadDataTable(this.公司类型.Text.Trim());
             this.连接池.Text = sjk != null ? sjk["connectstring"].ToString() : "";
         }
 
         private void 公司类型_Leave(object sender, EventArgs e)
         {
-            读取连接();
+            // Reads again only for another type, so a missing data.txt is told once per open.
+            if (this.公司类型.Text.Trim() != 已读类型)
+                读取连接();
         }
 
         private void 测试连接_Click(object sender, EventArgs e)

@@ -51,6 +51,12 @@ if ! curl -s -o /dev/null "http://127.0.0.1:18080/"; then
     openssl pkcs12 -export -inkey "$run/smtp.key" -in "$run/smtp.pem" -out "$run/smtp.pfx" -passout pass: \
       -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
   fi
+  # Mono's user store keeps a certificate trusted before for localhost (made by an earlier run
+  # whose folder is gone); under the same name it would still be picked, so only this one stays.
+  for f in "$HOME"/.config/.mono/certs/Trust/* "$HOME"/.config/.mono/new-certs/Trust/*; do
+    { openssl x509 -in "$f" -noout -subject || openssl x509 -inform der -in "$f" -noout -subject; } 2>/dev/null \
+      | grep -q "CN *= *localhost$" && rm -f "$f"
+  done
   cert-sync --quiet --user "$run/smtp.pem" >/dev/null
   dotnet build -v q -nologo "$here/Services/Services.csproj" >"$run/services-build.log"
   nohup mono "$here/Services/bin/Debug/net48/StandInServices.exe" "$run/services" 18080 587 "$run/smtp.pfx" \

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CompanyServer;
@@ -79,6 +80,31 @@ namespace Tests
         }
 
         [Fact]
+        public void SettingsScreenWithoutDataTxtTellsItOnceAndSavesTheFile()
+        {
+            Db.Reset();
+            Form main = App.Start();
+            try
+            {
+                File.Delete(Path.Combine(App.Folder, "data.txt"));
+                App.Post(main, () => Menu(main, "基础配置").PerformClick());
+                Assert.Contains("data.txt", App.MessageBoxText());
+                Form screen = App.Wait(() => App.Ui(main, () => main.MdiChildren.SingleOrDefault()), 30);
+                TextBox connection = App.Find<TextBox>(screen, "连接池");
+                App.Ui(main, () => App.Find<TextBox>(screen, "公司类型").Focus());
+                App.Ui(main, () => connection.Focus());
+                App.Ui(main, () => connection.Text = Db.Conn);
+                App.Post(main, () => App.Find<Button>(screen, "保存").PerformClick());
+                Assert.Equal("保存成功!", App.MessageBoxText());
+                Assert.Equal(Db.Conn, ServerClass.ReadDataTable("上海直报")["connectstring"]);
+            }
+            finally
+            {
+                App.Ui(main, () => main.Close());
+            }
+        }
+
+        [Fact]
         public void ConnectTestGivesEmptyOnTheDatabaseAndTheErrorOnAWrongPassword()
         {
             Assert.Equal("", ServerClass.ConnectTest(Db.Conn));
@@ -89,8 +115,6 @@ namespace Tests
         public void StartChecksTheIntervalAndConnectionThenEachTickSendsWhatIsDue()
         {
             Db.Reset();
-            Db.Exec("insert into report_timingsend (timingsendcode, sendmessage, sendphone, sendappointmenttime, remindertime, sendstatus) values ('t1', '今日日报', '13900000001', @p0, @p1, 0)",
-                DateTime.Now.AddSeconds(5), DateTime.Now.AddMinutes(-10));
             Db.Exec("insert into adf_emailcfg (smtpservice, sendemail, sendpwd, isenabled) values ('localhost', 'robot@example.com', 'secret', 1)");
             Db.Exec("insert into adf_messagecenter (sendcode, sendtype, email, sendtitle, msgcontent, issend, createdatetime) values ('m1', 3, 'user@example.com', '提醒', '正文', 0, now())");
             Form main = App.Start();
@@ -112,6 +136,12 @@ namespace Tests
                 App.Post(main, () => start.PerformClick());
                 Assert.Equal("请填写连接池信息", App.MessageBoxText());
 
+                // Due in the minute of the first tick: in this process, under Mono, a worker's completion
+                // goes to the thread that made the first control, which an earlier test may have ended,
+                // so no tick may follow the first one.
+                App.AwayFromMinuteEnd();
+                Db.Exec("insert into report_timingsend (timingsendcode, sendmessage, sendphone, sendappointmenttime, remindertime, sendstatus) values ('t1', '今日日报', '13900000001', @p0, @p1, 0)",
+                    DateTime.Now, DateTime.Now.AddMinutes(-10));
                 App.Ui(main, () => connection.Text = Db.Conn);
                 App.Ui(main, () => start.PerformClick());
                 Assert.Equal("停止", App.Ui(main, () => start.Text));

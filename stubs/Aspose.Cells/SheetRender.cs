@@ -48,19 +48,17 @@ namespace Aspose.Cells.Rendering
             }
             int rows = Math.Max(1, cells.Select(c => c.RowIndex + 1).Concat(merges.Select(m => m.LastRow + 1)).DefaultIfEmpty(1).Max());
             int columns = Math.Max(1, cells.Select(c => c.ColumnIndex + 1).Concat(merges.Select(m => m.LastColumn + 1)).DefaultIfEmpty(1).Max());
-            using (System.Drawing.Font font = new System.Drawing.Font("Noto Sans CJK SC", 11))
+            using (System.Drawing.Font font = new System.Drawing.Font("WenQuanYi Micro Hei", 11))
             using (Bitmap measure = new Bitmap(1, 1))
             using (Graphics measureGraphics = Graphics.FromImage(measure))
             {
                 int[] widths = Enumerable.Repeat(60, columns).ToArray();
-                foreach (ICell cell in cells)
+                // Single cells first, then a cell across columns widens its last column if it needs more.
+                foreach (ICell cell in cells.OrderBy(c => Merge(merges, c.RowIndex, c.ColumnIndex) != null))
                 {
-                    CellRangeAddress merge = Merge(merges, cell.RowIndex, cell.ColumnIndex);
-                    if (merge == null || merge.FirstColumn == merge.LastColumn)
-                    {
-                        int width = (int)measureGraphics.MeasureString(formatter.FormatCellValue(cell), font).Width + 2 * Padding;
-                        widths[cell.ColumnIndex] = Math.Max(widths[cell.ColumnIndex], width);
-                    }
+                    CellRangeAddress merge = Merge(merges, cell.RowIndex, cell.ColumnIndex) ?? new CellRangeAddress(cell.RowIndex, cell.RowIndex, cell.ColumnIndex, cell.ColumnIndex);
+                    int width = (int)measureGraphics.MeasureString(formatter.FormatCellValue(cell), font).Width + 2 * Padding;
+                    widths[merge.LastColumn] += Math.Max(0, width - widths.Skip(merge.FirstColumn).Take(merge.LastColumn - merge.FirstColumn + 1).Sum());
                 }
                 int[] lefts = new int[columns + 1];
                 for (int c = 0; c < columns; c++)
