@@ -31,7 +31,7 @@ namespace CompanyServer
         private void 读取连接()
         {
             已读类型 = this.公司类型.Text.Trim();
-            var sjk = ServerClass.ReadDataTable(this.公司类型.Text.Trim());
+            var sjk = ServerClass.ReadDataTable(已读类型);
             this.连接池.Text = sjk != null ? sjk["connectstring"].ToString() : "";
         }
 
