@@ -54,7 +54,7 @@ namespace CompanyServer
             book.Save(string.Format(path), SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
             HttpContext.Current.Response.Flush();                           //输出缓冲字符流
             HttpContext.Current.Response.Close();                           //关闭输出流
-            HttpContext.Current.Response.End();
+            HttpContext.Current.ApplicationInstance.CompleteRequest();      //结束请求，返回调用方
             
 
         }
@@ -62,7 +62,7 @@ namespace CompanyServer
         public static ExeMsgInfo ToExport(MDataTable dtInfo, string fileName, string outName, string title = "")
         {
             ExeMsgInfo excInfo = null;
-            string time = DateTime.Now.ToString("yyyy-MM-dd:HH:mm");
+            string time = DateTime.Now.ToString("yyyy-MM-dd-HH-mm");
             ToExcel(dtInfo, fileName+ ".xlsx", outName+time, title);
             string resMsg = string.Format("{{'Path':'{0}','Msg':'共导出{1}条数据！'}}", "", dtInfo.Rows.Count());
             excInfo = new ExeMsgInfo(100, resMsg);
@@ -152,7 +152,7 @@ namespace CompanyServer
                         for (int j = 3; j < dtResult.Columns.Count - 3; j++)
                         {
 
-                            if (Convert.ToDouble(dtResult.Rows[i][j].ToString()) > 0)
+                            if (double.TryParse(dtResult.Rows[i][j].ToString(), out double number) && number > 0)
                             {
 
                                 if (i + 3 == dtResult.Rows.Count || i + 3 == dtResult.Rows.Count + 1 || i + 3 == dtResult.Rows.Count + 2)
@@ -202,7 +202,10 @@ namespace CompanyServer
                     {
                         for (int j = 0; j < dtResult.Columns.Count - 2; j++)
                         {
-                                sheet.Cells[i + 3, 5].PutValue((Convert.ToDouble(dtResult.Rows[i][5].ToString())));
+                                if (double.TryParse(dtResult.Rows[i][5].ToString(), out double number))
+                                {
+                                    sheet.Cells[i + 3, 5].PutValue(number);
+                                }
                         }
                     }
                     style2.Font.IsBold = true;
@@ -239,7 +242,7 @@ namespace CompanyServer
             }
             else
             {
-                path = outName +DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ".xls";
+                path = HttpUtility.UrlEncode(outName, System.Text.Encoding.UTF8) + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".xls";
             }
             book.Save(string.Format(path), SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
             HttpContext.Current.Response.Flush();                           //输出缓冲字符流
@@ -321,7 +324,7 @@ namespace CompanyServer
                         for (int j = 3; j < dtResult.Columns.Count - 3; j++)
                         {
 
-                            if (Convert.ToDouble(dtResult.Rows[i][j].ToString()) > 0)
+                            if (double.TryParse(dtResult.Rows[i][j].ToString(), out double number) && number > 0)
                             {
 
                                 if (i + 3 == dtResult.Rows.Count || i + 3 == dtResult.Rows.Count + 1 || i + 3 == dtResult.Rows.Count + 2)
@@ -370,7 +373,10 @@ namespace CompanyServer
                     {
                         for (int j = 0; j < dtResult.Columns.Count - 2; j++)
                         {
-                            sheet.Cells[i + 3, 5].PutValue((Convert.ToDouble(dtResult.Rows[i][5].ToString())));
+                            if (double.TryParse(dtResult.Rows[i][5].ToString(), out double number))
+                            {
+                                sheet.Cells[i + 3, 5].PutValue(number);
+                            }
                         }
                     }
                     style2.Font.IsBold = true;

@@ -141,10 +141,14 @@ namespace CompanyServer
             else if (!ActiveChildForm(f.Name))
             {
                 // Reached only when no open form shares the new form's Name; otherwise the
-                // existing form is activated and this instance is not added.
+                // existing form is activated and this instance is disposed.
                 f.MdiParent = this;
                 f.WindowState = FormWindowState.Maximized;
                 AddChildForm(f);
+            }
+            else
+            {
+                f.Dispose();
             }
         }
 

@@ -23,8 +23,10 @@ namespace CompanyServer
         private IContainer components = null;
 
         public CacheManage cache = CacheManage.Instance;
-        //外部服务地址，见 App.config
+        //外部服务地址及短信网关账号，见 App.config
         static readonly string SmsGateway = ConfigurationManager.AppSettings["SmsGateway"];
+        static readonly string SmsUsername = ConfigurationManager.AppSettings["SmsUsername"];
+        static readonly string SmsPassword = ConfigurationManager.AppSettings["SmsPassword"];
         static readonly string ChatRobot = ConfigurationManager.AppSettings["ChatRobot"];
         static readonly string FeverInfo = ConfigurationManager.AppSettings["FeverInfo"];
         static readonly string DataSyncApi = ConfigurationManager.AppSettings["DataSyncApi"];

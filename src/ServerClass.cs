@@ -496,6 +496,11 @@ namespace CompanyServer
                 msg.RetStatus = 400;
                 msg.RetValue = smtpException.Message;
             }
+            finally
+            {
+                msgs.Dispose();
+                client.Dispose();
+            }
 
             return msg;
         }
@@ -608,9 +613,9 @@ namespace CompanyServer
         private static string logpath = Application.StartupPath + "\\log\\";
         public static string HttpPostByFile(string url, string filepath, string contentM)
         {
-            // Sends the whole file and then the UTF-8 text as one POST body, each only when its
-            // argument is non-empty, and returns the reply read as UTF-8; this 1024-byte default
-            // buffer is never written.
+            // Sends the whole file and then the UTF-8 text as the parts file and content of a
+            // multipart/form-data body, each only when its argument is non-empty, and returns the
+            // reply read as UTF-8; this 1024-byte default buffer is never written.
             byte[] b1 = new byte[1024];
             if (!string.IsNullOrEmpty(filepath))
             {
@@ -628,23 +633,36 @@ namespace CompanyServer
 
             request1.Method = "POST";
             request1.ContentType = "multipart/form-data;charset=utf-8;boundary=" + Boundary;
-            Stream smWrite = request1.GetRequestStream();
-            if (!string.IsNullOrEmpty(filepath))
+            using (Stream smWrite = request1.GetRequestStream())
             {
-                smWrite.Write(b1, 0, b1.Length);
-            }
-            if (!string.IsNullOrEmpty(contentM))
-            {
-                smWrite.Write(b2, 0, b2.Length);
+                if (!string.IsNullOrEmpty(filepath))
+                {
+                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"file\"; filename=\"" + Path.GetFileName(filepath) + "\"\r\nContent-Type: application/octet-stream", b1);
+                }
+                if (!string.IsNullOrEmpty(contentM))
+                {
+                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"content\"", b2);
+                }
+                byte[] end = Encoding.UTF8.GetBytes("--" + Boundary + "--\r\n");
+                smWrite.Write(end, 0, end.Length);
             }
 
-            HttpWebResponse r1 = (HttpWebResponse)request1.GetResponse();
-            Stream rstream1 = r1.GetResponseStream();
-            StreamReader sre1 = new StreamReader(rstream1, System.Text.Encoding.GetEncoding("utf-8"));
-            string tm = sre1.ReadToEnd();
-            sre1.Close();
-            rstream1.Close();
-            return tm;
+            using (HttpWebResponse r1 = (HttpWebResponse)request1.GetResponse())
+            using (Stream rstream1 = r1.GetResponseStream())
+            using (StreamReader sre1 = new StreamReader(rstream1, System.Text.Encoding.GetEncoding("utf-8")))
+            {
+                return sre1.ReadToEnd();
+            }
+        }
+        /// <summary>
+        /// One part of a multipart/form-data body: boundary, headers, content.
+        /// </summary>
+        private static void WritePart(Stream stream, string boundary, string headers, byte[] content)
+        {
+            byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\n" + headers + "\r\n\r\n");
+            stream.Write(head, 0, head.Length);
+            stream.Write(content, 0, content.Length);
+            stream.Write(new byte[] { 13, 10 }, 0, 2);
         }
 
 

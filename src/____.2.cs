@@ -1,4 +1,5 @@
 using Adf.Core.Entity;
+using Adf.Core.Util;
 using CYQ.Data;
 using System;
 using CYQ.Data.Table;
@@ -23,7 +24,7 @@ namespace CompanyServer
         public void DoCLetterAllSent(string conn, string message, string schooltypenamex)
         {
             ExeMsgInfo _ExeMsgInfo = new ExeMsgInfo();
-            string dateString = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            string dateString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string dateString1 = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction ma = new MAction("Report_PhoneMessage", conn))
             {
@@ -151,6 +152,7 @@ namespace CompanyServer
                             if (!ma.Insert())
                             {
                                 ma.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
                         }
                         ma.ResetTable("Report_PhoneMessage");
@@ -185,7 +187,7 @@ namespace CompanyServer
                                 }
                                 catch (Exception)
                                 {
-                                    root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
+                                    root = ReadRoot(jsonResult);
                                     if (root == null)
                                     {
                                         ma.Set("batchId", "");
@@ -205,6 +207,7 @@ namespace CompanyServer
                         if (!ma.Insert())
                         {
                             ma.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
                     }
                     catch (Exception _err)
@@ -212,6 +215,7 @@ namespace CompanyServer
                         ma.RollBack();
                         _ExeMsgInfo.RetValue = _err.ToString();
                         _ExeMsgInfo.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发(填报人员)报错：" + _err.ToString());
                     }
                     finally
                     {
@@ -223,7 +227,7 @@ namespace CompanyServer
         public void DoCLetterAllLeaderSent(string conn, string message, string schooltypenamex)
         {
             ExeMsgInfo _ExeMsgInfo = new ExeMsgInfo();
-            string dateString = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            string dateString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string dateString1 = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction ma = new MAction("Report_PhoneMessage", conn))
             {
@@ -350,6 +354,7 @@ namespace CompanyServer
                             if (!ma.Insert())
                             {
                                 ma.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
                         }
                         ma.ResetTable("Report_PhoneMessage");
@@ -382,7 +387,7 @@ namespace CompanyServer
                                 }
                                 catch (Exception)
                                 {
-                                    root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
+                                    root = ReadRoot(jsonResult);
                                     if (root == null)
                                     {
                                         ma.Set("batchId", "");
@@ -402,6 +407,7 @@ namespace CompanyServer
                         if (!ma.Insert())
                         {
                             ma.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
                     }
                     catch (Exception _err)
@@ -409,6 +415,7 @@ namespace CompanyServer
                         ma.RollBack();
                         _ExeMsgInfo.RetValue = _err.ToString();
                         _ExeMsgInfo.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发(分管校级领导)报错：" + _err.ToString());
                     }
                     finally
                     {
@@ -422,7 +429,7 @@ namespace CompanyServer
         public void DoCLetterAllSent2(string conn, string message, string schooltypenamex)
         {
             ExeMsgInfo _ExeMsgInfo = new ExeMsgInfo();
-            string dateString = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            string dateString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string dateString1 = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction ma = new MAction("Report_PhoneMessage", conn))
             {
@@ -549,6 +556,7 @@ namespace CompanyServer
                             if (!ma.Insert())
                             {
                                 ma.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
                         }
                         ma.ResetTable("Report_PhoneMessage");
@@ -583,7 +591,7 @@ namespace CompanyServer
                                 }
                                 catch (Exception)
                                 {
-                                    root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
+                                    root = ReadRoot(jsonResult);
                                     if (root == null)
                                     {
                                         ma.Set("batchId", "");
@@ -603,6 +611,7 @@ namespace CompanyServer
                         if (!ma.Insert())
                         {
                             ma.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
                     }
                     catch (Exception _err)
@@ -610,6 +619,7 @@ namespace CompanyServer
                         ma.RollBack();
                         _ExeMsgInfo.RetValue = _err.ToString();
                         _ExeMsgInfo.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发2(填报人员)报错：" + _err.ToString());
                     }
                     finally
                     {

@@ -14,6 +14,7 @@ using CYQ.Data.SQL;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using Adf.Core.Entity;
+using Adf.Core.Util;
 using System.Data;
 using System.Web;
 
@@ -29,7 +30,7 @@ namespace CompanyServer
         {
             //校级领导
             Adf.Core.Entity.ExeMsgInfo authMsg2 = new Adf.Core.Entity.ExeMsgInfo();
-            var currtime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            var currtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var currdate = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction maction = new MAction("Report_PhoneMessage", conn))
             {
@@ -164,6 +165,7 @@ namespace CompanyServer
                             if (!maction.Insert())
                             {
                                 maction.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
                         }
@@ -195,7 +197,7 @@ namespace CompanyServer
                                 }
                                 catch (Exception)
                                 {
-                                    rootobj = JsonConvert.DeserializeObject<Root>(restr);
+                                    rootobj = ReadRoot(restr);
                                     if (rootobj == null)
                                     {
                                         maction.Set("batchId", "");
@@ -214,6 +216,7 @@ namespace CompanyServer
                         if (!maction.Insert())
                         {
                             maction.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
 
                     }
@@ -222,6 +225,7 @@ namespace CompanyServer
                         maction.RollBack();
                         authMsg2.RetValue = ex.ToString();
                         authMsg2.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发2(分管校级领导)报错：" + ex.ToString());
                     }
                     finally
                     {
@@ -245,7 +249,7 @@ namespace CompanyServer
         {
             #region 区领导人
             Adf.Core.Entity.ExeMsgInfo authMsg2 = new Adf.Core.Entity.ExeMsgInfo();
-            var currtime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            var currtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var currdate = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction maction = new MAction("Report_PhoneMessage", conn))
             {
@@ -371,6 +375,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     if (!maction.Insert())
                                     {
                                         maction.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                     maction.ResetTable("Report_PhoneMessage");
                                     maction.Set("MessageCode", messageCode);
@@ -395,7 +400,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         }
                                         catch (Exception)
                                         {
-                                            rootobj = JsonConvert.DeserializeObject<Root>(restr);
+                                            rootobj = ReadRoot(restr);
                                             if (rootobj == null)
                                             {
                                                 maction.Set("batchId", "");
@@ -412,6 +417,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     if (!maction.Insert())
                                     {
                                         maction.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
 
                                 }
@@ -466,6 +472,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     if (!maction.Insert())
                                     {
                                         maction.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                     maction.ResetTable("Report_PhoneMessage");
                                     maction.Set("MessageCode", messageCode);
@@ -490,7 +497,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         }
                                         catch (Exception)
                                         {
-                                            rootobj = JsonConvert.DeserializeObject<Root>(restr);
+                                            rootobj = ReadRoot(restr);
                                             if (rootobj == null)
                                             {
                                                 maction.Set("batchId", "");
@@ -507,6 +514,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     if (!maction.Insert())
                                     {
                                         maction.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
 
                                 }
@@ -522,6 +530,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                         maction.RollBack();
                         authMsg2.RetValue = ex.ToString();
                         authMsg2.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发(区领导人)报错：" + ex.ToString());
                     }
                     finally
                     {
@@ -544,7 +553,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
         {
             //填报人员
             Adf.Core.Entity.ExeMsgInfo authMsg2 = new Adf.Core.Entity.ExeMsgInfo();
-            var currtime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+            var currtime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             var currdate = DateTime.Now.ToString("yyyy-MM-dd");
             using (MAction maction = new MAction("Report_PhoneMessage", conn))
             {
@@ -668,6 +677,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             if (!maction.Insert())
                             {
                                 maction.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
                         }
@@ -701,7 +711,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 }
                                 catch (Exception)
                                 {
-                                    rootobj = JsonConvert.DeserializeObject<Root>(restr);
+                                    rootobj = ReadRoot(restr);
                                     if (rootobj == null)
                                     {
                                         maction.Set("batchId", "");
@@ -718,6 +728,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         if (!maction.Insert())
                         {
                             maction.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
 
                     }
@@ -726,6 +737,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         maction.RollBack();
                         authMsg2.RetValue = ex.ToString();
                         authMsg2.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发<打卡>(填报人员)报错：" + ex.ToString());
                     }
                     finally
                     {

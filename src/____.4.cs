@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using CYQ.Data;
 using Adf.Core.Entity;
+using Adf.Core.Util;
 using CYQ.Data.Table;
 using System.Security.Cryptography.X509Certificates;
 
@@ -69,6 +70,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!action.Insert())
                             {
                                 action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
                             //发送记录存储
@@ -85,7 +87,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!string.IsNullOrEmpty(phone))
                             {
                                 string str = System.Web.HttpUtility.UrlEncode(template, Encoding.Default);
-                                string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, str);
+                                string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, phone, str);
                                 Root rt = new Root();
                                 string result = string.Empty;
                                 try
@@ -98,7 +100,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 }
                                 catch (Exception ex)
                                 {                                    
-                                    rt = JsonConvert.DeserializeObject<Root>(result);
+                                    rt = ReadRoot(result);
                                     if (rt == null)
                                     {
                                         action.Set("batchId", "");
@@ -115,6 +117,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!action.Insert())
                             {
                                 action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
 
@@ -129,6 +132,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                     action.RollBack();
                     m.RetValue = ex.ToString();
                     m.RetStatus = 400;
+                    LogHelper.WriteLog(DateTime.Now.ToString() + "提醒闭环(填报人员)报错：" + ex.ToString());
                 }
                 finally
                 {
@@ -187,6 +191,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!action.Insert())
                             {
                                 action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
                             //发送记录存储
@@ -203,7 +208,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!string.IsNullOrEmpty(phone))
                             {
                                 string str = System.Web.HttpUtility.UrlEncode(template, Encoding.Default);
-                                string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, str);
+                                string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, phone, str);
                                 Root rt = new Root();
                                 string result = string.Empty;
                                 try
@@ -216,7 +221,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 }
                                 catch (Exception ex)
                                 {
-                                    rt = JsonConvert.DeserializeObject<Root>(result);
+                                    rt = ReadRoot(result);
                                     if (rt == null)
                                     {
                                         action.Set("batchId", "");
@@ -233,6 +238,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                             if (!action.Insert())
                             {
                                 action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
 
@@ -247,6 +253,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                     action.RollBack();
                     m.RetValue = ex.ToString();
                     m.RetStatus = 400;
+                    LogHelper.WriteLog(DateTime.Now.ToString() + "提醒闭环(校领导)报错：" + ex.ToString());
                 }
                 finally
                 {
@@ -283,13 +290,14 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                     if (DateTime.Now.ToString("yyyy-MM-dd HH:mm")==reminder)
                     {
                         string str = System.Web.HttpUtility.UrlEncode("短信即将在2分钟后发送", Encoding.Default);
-                        string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, str);
+                        string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, phone, str);
                         string result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
                     }
 
                     //发送时间
                     if (DateTime.Now.ToString("yyyy-MM-dd HH:mm") == sendtime)
                     {                       
+                            bool sent = false;
                             //保存发送消息
                             action.ResetTable("Report_PhoneMessage");
                             if (!string.IsNullOrEmpty(sendphone))
@@ -322,7 +330,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 if (!string.IsNullOrEmpty(sendphone))
                                 {
                                     string str = System.Web.HttpUtility.UrlEncode("\n"+ sendmessage, Encoding.Default);
-                                    string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", sendphone, str);
+                                    string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, sendphone, str);
                                     Root rt = new Root();
                                     string result = string.Empty;
                                     try
@@ -331,10 +339,11 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                         rt = JsonConvert.DeserializeObject<Root>(result);                                        
                                         action.Set("batchId", rt.batchId);
                                         action.Set("code", rt.code);
+                                        sent = true;
                                     }
                                     catch (Exception ex)
                                     {
-                                        rt = JsonConvert.DeserializeObject<Root>(result);
+                                        rt = ReadRoot(result);
                                         if (rt == null)
                                         {
                                             action.Set("batchId", "");
@@ -357,9 +366,12 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
 
 
 
-                        string param = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", "sms-user", "<SMS_PASSWORD>", phone, System.Web.HttpUtility.UrlEncode("短信发送成功", Encoding.Default));
+                        string param = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, phone, System.Web.HttpUtility.UrlEncode("短信发送成功", Encoding.Default));
 
-                            HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                            if (sent)
+                            {
+                                HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                            }
 
                             action.ResetTable("report_timingsend");
                             action.Set("sendstatus", 1);
@@ -402,14 +414,12 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
             request.Method = "GET";
             request.ContentType = "text/html;charset=UTF-8";
 
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream myResponseStream = response.GetResponseStream();
-            StreamReader myStreamReader = new StreamReader(myResponseStream, Encoding.GetEncoding("utf-8"));
-            string retString = myStreamReader.ReadToEnd();
-            myStreamReader.Close();
-            myResponseStream.Close();
-
-            return retString;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (Stream myResponseStream = response.GetResponseStream())
+            using (StreamReader myStreamReader = new StreamReader(myResponseStream, Encoding.GetEncoding("utf-8")))
+            {
+                return myStreamReader.ReadToEnd();
+            }
         }
     }
 }

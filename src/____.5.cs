@@ -121,7 +121,7 @@ namespace CompanyServer
                                         string sql_patientlist = "select b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode,COUNT(1)alcount \r\n"
                                        + "from report_absencedetail a inner join Report_Student_Absence b on a.AbsenceCode=b.AbsenceCode\r\n"
                                        + "where  (a.DiseaseCode='" + SqlText(DiseaseCode) + "' or a.DiseaseCode='" + SqlText(DiseaseCode2) + "' or a.DiseaseCode='" + SqlText(DiseaseCode3) + "') \r\n"
-                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + " and SchoolCode='" + SqlText(SchoolCode) + "' and Casenature='新发' --在这区间内最近的几天\r\n"
+                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + "-1 and SchoolCode='" + SqlText(SchoolCode) + "' and Casenature='新发' --在这区间内最近的几天\r\n"
                                        + "group by b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode\r\n"
                                        + "having COUNT(1)=3";
                                         mact.ResetTable(sql_patientlist);
@@ -229,7 +229,7 @@ namespace CompanyServer
                                         string sql_patientlist = "select b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode,COUNT(1)alcount \r\n"
                                        + "from report_absencedetail a inner join Report_Student_Absence b on a.AbsenceCode=b.AbsenceCode\r\n"
                                        + "where  (a.DiseaseCode='" + SqlText(DiseaseCode) + "' or a.DiseaseCode='" + SqlText(DiseaseCode2) + "' or a.DiseaseCode='" + SqlText(DiseaseCode3) + "') \r\n"
-                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + " and SchoolCode='" + SqlText(SchoolCode) + "' and Casenature='新发' --在这区间内最近的几天\r\n"
+                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + "-1 and SchoolCode='" + SqlText(SchoolCode) + "' and Casenature='新发' --在这区间内最近的几天\r\n"
                                        + "group by b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode\r\n"
                                        + "having COUNT(1)=2";
                                         mact.ResetTable(sql_patientlist);
@@ -347,7 +347,7 @@ namespace CompanyServer
                                         string sql_patientlist = "select b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode,COUNT(1)alcount \r\n"
                                        + "from report_absencedetail a inner join Report_Student_Absence b on a.AbsenceCode=b.AbsenceCode\r\n"
                                        + "where  (a.DiseaseCode='" + SqlText(DiseaseCode) + "' or a.DiseaseCode='" + SqlText(DiseaseCode2) + "' or a.DiseaseCode='" + SqlText(DiseaseCode3) + "') \r\n"
-                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + " and Casenature='新发' and SchoolCode='" + SqlText(SchoolCode) + "'and Grade='" + SqlText(Grade) + "' and Class='" + SqlText(Class) + "' --在这区间内最近的几天\r\n"
+                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + "-1 and Casenature='新发' and SchoolCode='" + SqlText(SchoolCode) + "'and Grade='" + SqlText(Grade) + "' and Class='" + SqlText(Class) + "' --在这区间内最近的几天\r\n"
                                        + "group by b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode\r\n"
                                        + "having COUNT(1)=3";
                                         mact.ResetTable(sql_patientlist);
@@ -460,7 +460,7 @@ namespace CompanyServer
                                         string sql_patientlist = "select b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode,COUNT(1)alcount \r\n"
                                        + "from report_absencedetail a inner join Report_Student_Absence b on a.AbsenceCode=b.AbsenceCode\r\n"
                                        + "where  (a.DiseaseCode='" + SqlText(DiseaseCode) + "' or a.DiseaseCode='" + SqlText(DiseaseCode2) + "' or a.DiseaseCode='" + SqlText(DiseaseCode3) + "') \r\n"
-                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + " and Casenature='新发' and SchoolCode='" + SqlText(SchoolCode) + "'and Grade='" + SqlText(Grade) + "' and Class='" + SqlText(Class) + "' --在这区间内最近的几天\r\n"
+                                       + "and DATEDIFF(DAY,AbsenceDate,GETDATE())<=" + SqlNumber(StandardDay) + "-1 and Casenature='新发' and SchoolCode='" + SqlText(SchoolCode) + "'and Grade='" + SqlText(Grade) + "' and Class='" + SqlText(Class) + "' --在这区间内最近的几天\r\n"
                                        + "group by b.AbsenceCode,SchoolCode,AbsenceDate,Grade,Class,OtherGrade,Gender,StudentName,Age,Casenature,CaseStatus,Remark,AbsenceNumber,Disease,OtherDisease,Symptom,OtherSymptom,Hurt,OtherHurt,Degree,ReprotCode,CreateDate,CreateUserCode,ModifyDate,ModifyUserCode\r\n"
                                        + "having COUNT(1)=2";
                                         mact.ResetTable(sql_patientlist);

@@ -38,6 +38,7 @@ namespace CompanyServer
                 this.cache.Clear();
                 if (!string.IsNullOrEmpty(str))
                 {
+                    action.BeginTransation();
                     string guid = Guid.NewGuid().ToString();
                     action.ResetTable("Report_PhoneMessage_detail");
                     action.Set("MessageDetailCode", Guid.NewGuid().ToString());
@@ -50,6 +51,7 @@ namespace CompanyServer
                     if (!action.Insert())
                     {
                         action.RollBack();
+                        throw new Exception("短信记录保存失败");
                     }
                     action.ResetTable("Report_PhoneMessage");
                     action.Set("MessageCode", guid);
@@ -75,7 +77,7 @@ namespace CompanyServer
                         }
                         catch (Exception)
                         {
-                            root = JsonConvert.DeserializeObject<Root>(json);
+                            root = ReadRoot(json);
                             if (root == null)
                             {
                                 action.Set("batchId", "");
@@ -92,7 +94,9 @@ namespace CompanyServer
                     if (!action.Insert())
                     {
                         action.RollBack();
+                        throw new Exception("短信记录保存失败");
                     }
+                    action.EndTransation();
                 }
             }
         }
@@ -290,7 +294,7 @@ namespace CompanyServer
                 worksheet.PageSetup.BottomMargin = 0.0;
                 worksheet.PageSetup.TopMargin = 0.0;
                 Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 options.OnePagePerSheet = true;
                 options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                 Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
@@ -324,7 +328,7 @@ namespace CompanyServer
                 worksheet2.PageSetup.BottomMargin = 0.0;
                 worksheet2.PageSetup.TopMargin = 0.0;
                 Aspose.Cells.Rendering.ImageOrPrintOptions options2 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options2.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                options2.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 options2.OnePagePerSheet = true;
                 options2.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                 Aspose.Cells.Rendering.SheetRender render2 = new Aspose.Cells.Rendering.SheetRender(worksheet2, options2);
@@ -356,7 +360,7 @@ namespace CompanyServer
                 worksheet3.PageSetup.BottomMargin = 0.0;
                 worksheet3.PageSetup.TopMargin = 0.0;
                 Aspose.Cells.Rendering.ImageOrPrintOptions options3 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options3.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                options3.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 options3.OnePagePerSheet = true;
                 options3.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                 Aspose.Cells.Rendering.SheetRender render3 = new Aspose.Cells.Rendering.SheetRender(worksheet3, options3);
@@ -385,7 +389,7 @@ namespace CompanyServer
                 worksheet4.PageSetup.BottomMargin = 0.0;
                 worksheet4.PageSetup.TopMargin = 0.0;
                 Aspose.Cells.Rendering.ImageOrPrintOptions options4 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options4.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                options4.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 options4.OnePagePerSheet = true;
                 options4.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                 Aspose.Cells.Rendering.SheetRender render4 = new Aspose.Cells.Rendering.SheetRender(worksheet4, options4);
@@ -415,7 +419,7 @@ namespace CompanyServer
                 worksheet5.PageSetup.BottomMargin = 0.0;
                 worksheet5.PageSetup.TopMargin = 0.0;
                 Aspose.Cells.Rendering.ImageOrPrintOptions options5 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options5.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                options5.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                 options5.OnePagePerSheet = true;
                 options5.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                 Aspose.Cells.Rendering.SheetRender render5 = new Aspose.Cells.Rendering.SheetRender(worksheet5, options5);
@@ -447,7 +451,7 @@ namespace CompanyServer
                     worksheet6.PageSetup.BottomMargin = 0.0;
                     worksheet6.PageSetup.TopMargin = 0.0;
                     Aspose.Cells.Rendering.ImageOrPrintOptions options6 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                    options6.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                    options6.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                     options6.OnePagePerSheet = true;
                     options6.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                     Aspose.Cells.Rendering.SheetRender render6 = new Aspose.Cells.Rendering.SheetRender(worksheet6, options6);
@@ -468,7 +472,7 @@ namespace CompanyServer
                     worksheet7.PageSetup.BottomMargin = 0.0;
                     worksheet7.PageSetup.TopMargin = 0.0;
                     Aspose.Cells.Rendering.ImageOrPrintOptions options7 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                    options7.ImageFormat = System.Drawing.Imaging.ImageFormat.Emf;
+                    options7.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
                     options7.OnePagePerSheet = true;
                     options7.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
                     Aspose.Cells.Rendering.SheetRender render7 = new Aspose.Cells.Rendering.SheetRender(worksheet7, options7);
@@ -526,6 +530,7 @@ namespace CompanyServer
             {
                 info.RetStatus = 400;
                 info.RetValue = exception.Message;
+                LogHelper.WriteLog(DateTime.Now.ToString() + "日报定时短信报错：" + exception.ToString());
             }
         }
         public ExeMsgInfo AddByTimingsend(MDataRow dataRow)

@@ -142,12 +142,11 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
                 {
                     foreach (CYQ.Data.Table.MDataRow item in dt.Rows)
                     {
-                        vnumber = ByteToHexString(item.Get<byte[]>("rv"), (item.Get<byte[]>("rv")).Length);
                         Dictionary<string, object> dic = new Dictionary<string, object>();
                         dic.Add("absenceCode", item.Get<string>("AbsenceCode", ""));
                         dic.Add("organizationCode", item.Get<string>("organizationCode", ""));
                         dic.Add("registerDate", item.Get<DateTime>("registerDate", DateTime.Now));
-                        dic.Add("absenceDate", DateTime.Now);
+                        dic.Add("absenceDate", item.Get<DateTime>("AbsenceDate", DateTime.Now));
                         dic.Add("countyName", item.Get<string>("CountyName", ""));
                         dic.Add("schoolTypeName", item.Get<string>("schoolTypeName", ""));
                         dic.Add("schoolName", item.Get<string>("SchoolName", ""));
@@ -175,6 +174,12 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
                         dic.Add("updateTime", DateTime.Now);
                         string response = PostByCode(DataSyncApi + "/api/YbqqDetails", access_token, dic);
                         RootSuccess rs = JsonConvert.DeserializeObject<RootSuccess>(response);
+                        //未送达：版本停在上一条，下次从此条重发
+                        if (rs.code == 400)
+                        {
+                            break;
+                        }
+                        vnumber = ByteToHexString(item.Get<byte[]>("rv"), (item.Get<byte[]>("rv")).Length);
                     }
                 }
                 if (!string.IsNullOrEmpty(vnumber))
@@ -206,9 +211,13 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
                 {
                     foreach (CYQ.Data.Table.MDataRow item in dt.Rows)
                     {
-                        vnumber = ByteToHexString(item.Get<byte[]>("delversions"), (item.Get<byte[]>("delversions")).Length);
                         string response = DeleteByCode(DataSyncApi + "/api/YbqqDetails/Deleted/" + item.Get<string>("AbsenceCode", ""), access_token, "");
                         RootSuccess rs = JsonConvert.DeserializeObject<RootSuccess>(response);
+                        if (rs.code == 400)
+                        {
+                            break;
+                        }
+                        vnumber = ByteToHexString(item.Get<byte[]>("delversions"), (item.Get<byte[]>("delversions")).Length);
                     }
                 }
                 if (!string.IsNullOrEmpty(vnumber))
@@ -287,6 +296,21 @@ left join Report_Student_Absence_Management c on a.AbsenceCode=c.AbsenceCode";
         {
             public string batchId { get; set; }
             public int code { get; set; }
+        }
+
+        /// <summary>
+        /// 短信网关回复；不是 JSON（如出错页面）时为 null
+        /// </summary>
+        static Root ReadRoot(string json)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<Root>(json);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Adf.Core.Entity;
+using Adf.Core.Util;
 using CYQ.Data;
 using CYQ.Data.Table;
 using Newtonsoft.Json;
@@ -137,6 +138,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             if (!Action.Insert())
                             {
                                 Action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
                         }
                         Action.ResetTable("Report_PhoneMessage");
@@ -168,7 +170,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 }
                                 catch (Exception)
                                 {
-                                    back001 = JsonConvert.DeserializeObject<Root>(backs);
+                                    back001 = ReadRoot(backs);
                                     if (back001 == null)
                                     {
                                         Action.Set("batchId", "");
@@ -185,6 +187,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         if (!Action.Insert())
                         {
                             Action.RollBack();
+                            throw new Exception("短信记录保存失败");
                         }
                     }
                     catch (Exception ex)
@@ -192,6 +195,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         Action.RollBack();
                         exeMsg.RetValue = ex.ToString();
                         exeMsg.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发<打卡>(分管校级领导)报错：" + ex.ToString());
                     }
                     finally
                     {
@@ -241,7 +245,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 }
                                 inindex++;
                             }
-                            wheregrade = "  and a000.SchoolCode in(select schoolcode from report_student where (" + whereg + ")  group by schoolcode)";
+                            wheregrade = "  and s001.SchoolCode in(select schoolcode from report_student where (" + whereg + ")  group by schoolcode)";
                         }
                         #region 获取数据
 
@@ -307,6 +311,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!Action.Insert())
                                     {
                                         Action.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                     Action.ResetTable("Report_PhoneMessage");
                                     Action.Set("MessageCode", MessageCode);
@@ -332,7 +337,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         }
                                         catch (Exception)
                                         {
-                                            back001 = JsonConvert.DeserializeObject<Root>(backs);
+                                            back001 = ReadRoot(backs);
                                             if (back001 == null)
                                             {
                                                 Action.Set("batchId", "");
@@ -348,6 +353,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!Action.Insert())
                                     {
                                         Action.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                 }
                             }
@@ -399,6 +405,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!Action.Insert())
                                     {
                                         Action.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                     Action.ResetTable("Report_PhoneMessage");
                                     Action.Set("MessageCode", MessageCode);
@@ -424,7 +431,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         }
                                         catch (Exception)
                                         {
-                                            back001 = JsonConvert.DeserializeObject<Root>(backs);
+                                            back001 = ReadRoot(backs);
                                             if (back001 == null)
                                             {
                                                 Action.Set("batchId", "");
@@ -440,6 +447,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!Action.Insert())
                                     {
                                         Action.RollBack();
+                                        throw new Exception("短信记录保存失败");
                                     }
                                 }
                             }
@@ -452,6 +460,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         Action.RollBack();
                         exeMsg.RetValue = ex.ToString();
                         exeMsg.RetStatus = 400;
+                        LogHelper.WriteLog(DateTime.Now.ToString() + "催报自动群发<打卡>(区领导人)报错：" + ex.ToString());
                     }
                     finally
                     {
@@ -506,6 +515,11 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             Action.ResetTable("report_school");
                             string whe002 = $" schoolcode ='{r.Get<string>("SchoolCode", "").Replace("'", "''")}'";
                             var dt002 = Action.Select(whe002) ?? new MDataTable();
+                            //学校已不在学校表：跳过此条
+                            if (dt002.Rows.Count == 0)
+                            {
+                                continue;
+                            }
                             string SchoolTypeName = dt002.Rows[0].Get<string>("SchoolTypeName", "");
                             string CountyName = dt002.Rows[0].Get<string>("CountyName", "");
 
@@ -581,6 +595,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             if (!Action.Insert())
                             {
                                 Action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
 
                             string message001 = miaomessage.Replace("{学校名称}", r.Get<string>("SchoolName", "")).Replace("{时间}", r.Get<DateTime>("CreateDate", DateTime.Now).ToString("yyyy-MM-dd")).Replace("{苗子名称}", r.Get<string>("SeedlingClaim", ""));
@@ -600,7 +615,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             }
                             catch (Exception)
                             {
-                                back001 = JsonConvert.DeserializeObject<Root>(backs);
+                                back001 = ReadRoot(backs);
                                 if (back001 == null)
                                 {
                                     Action.Set("batchId", "");
@@ -623,6 +638,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             if (!Action.Insert())
                             {
                                 Action.RollBack();
+                                throw new Exception("短信记录保存失败");
                             }
                         }
                     }
@@ -632,6 +648,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                     Action.RollBack();
                     exeMsg.RetValue = ex.ToString();
                     exeMsg.RetStatus = 400;
+                    LogHelper.WriteLog(DateTime.Now.ToString() + "预警自动群发报错：" + ex.ToString());
                 }
                 finally
                 {

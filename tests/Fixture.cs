@@ -8,7 +8,9 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using MySqlConnector;
@@ -286,6 +288,46 @@ namespace Tests
         public static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).First();
+        }
+
+        /// <summary>
+        /// Runs action with the program's SMS gateway answering every request with an error page
+        /// (status 200, not JSON), as a gateway behind a failing proxy does.
+        /// </summary>
+        public static void WithGatewayErrorPage(Action action)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:18081/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        byte[] page = Encoding.UTF8.GetBytes("<html><body>502 Bad Gateway</body></html>");
+                        context.Response.ContentType = "text/html";
+                        context.Response.OutputStream.Write(page, 0, page.Length);
+                        context.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            FieldInfo field = typeof(CompanyServer.上海直报).GetField("SmsGateway", BindingFlags.NonPublic | BindingFlags.Static);
+            object gateway = field.GetValue(null);
+            field.SetValue(null, "http://127.0.0.1:18081");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                field.SetValue(null, gateway);
+                listener.Stop();
+            }
         }
     }
 }

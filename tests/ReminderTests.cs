@@ -44,6 +44,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AnErrorPageFromTheGatewayIsKeptAsAFailedSend()
+        {
+            Db.Reset();
+            Db.School("A", "黄浦区", "小学", "13900000101", "13900000201");
+            App.WithGatewayErrorPage(() => Run(s =>
+            {
+                s.DoCLetterAllLeaderSent2(Db.Conn, "第二次督促填报", "");
+                s.DoCLetterAllLeaderSentK(Db.Conn, "请督促午检打卡", "");
+                s.DoSentAllDayReport(Db.Conn, "13900000000", "全市日报");
+            }));
+            var messages = Db.Rows("select batchId, code from Report_PhoneMessage");
+            Assert.Equal(3, messages.Count);
+            Assert.All(messages, m => Assert.Equal(new object[] { "", 400 }, m.Values));
+        }
+
+        [Fact]
         public void SchoolsWithoutNoonSignInRemindTheirLeadersOnce()
         {
             Db.Reset();
@@ -60,11 +76,12 @@ namespace Tests
         }
 
         [Fact]
-        public void DistrictLeadersHearOfTheirOwnDistrictOnly()
+        public void DistrictLeadersHearOfTheirOwnDistrictOnlyAndOfTheGradesToRemind()
         {
-            Db.Reset();
+            Db.Reset(new Dictionary<string, string> { { "curgrade", "一年级" } });
             Db.School("k1", "黄浦区", "幼儿园", "13900000101");
             Db.School("k2", "徐汇区", "幼儿园", "13900000102");
+            Db.Exec("insert into report_student (StudentCode, SchoolCode, Grade) values ('s1', 'k1', '一年级'), ('s2', 'k2', '一年级')");
             Db.Exec("insert into adf_user (usercode, CountyName, fzcellphone1) values ('hpty', '黄浦区', '13900000301'), ('xhty', '徐汇区', '13900000302')");
             Db.Exec("insert into adf_userrole (UserCode, RoleCode) values ('hpty', 'qujk'), ('xhty', 'xianqu')");
             int mark = Services.Records("sms.jsonl").Count;
@@ -72,6 +89,11 @@ namespace Tests
             Assert.Equal(new[] { "13900000301", "13900000302" }, Services.Since("sms.jsonl", mark).Select(s => (string)s["phone"]).OrderBy(p => p));
             var details = Db.Rows("select SendCommunityCode, PhoneNumber from Report_PhoneMessage_detail order by SendCommunityCode");
             Assert.Equal(new[] { "13900000302,", "13900000301," }, details.Select(d => d["PhoneNumber"]));
+
+            mark = Services.Records("sms.jsonl").Count;
+            Run(s => s.DoCLetterAreaLeaderSentK(Db.Conn, "区内尚有学校未午检打卡", ""));
+            Assert.Equal(new[] { "13900000301", "13900000302" }, Services.Since("sms.jsonl", mark).Select(s => (string)s["phone"]).OrderBy(p => p));
+            Assert.Equal(2, Db.Count("select count(*) from Report_PhoneMessage where title like '%<打卡>(区领导人)'"));
         }
 
         [Fact]
@@ -114,6 +136,11 @@ namespace Tests
                 Db.Absence(student, "B", today, student);
                 Db.Exec("insert into report_absencedetail (AbsenceCode, DiseaseCode) values (@p0, 'D4'), (@p0, 'D5')", student);
             }
+            // Three days back lies outside a standard of three days (today and the two before).
+            string before = DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd");
+            Db.Absence("a0", "A", before, "a0");
+            Db.Absence("b0", "B", before, "b0");
+            Db.Exec("insert into report_absencedetail (AbsenceCode, DiseaseCode) values ('a0', 'D1'), ('a0', 'D2'), ('a0', 'D3'), ('b0', 'D4'), ('b0', 'D5')");
             Db.Exec("insert into adf_user (usercode, CountyName, fzcellphone1, departmentcellphone) values ('hpzxx', '黄浦区', '13900000301', null), ('hpty', '黄浦区', '13900000302', null), ('xhty', '徐汇区', '13900000303', '13900000304')");
             Db.Exec("insert into adf_userrole (UserCode, RoleCode) values ('hpzxx', 'qujk'), ('hpty', 'qujk'), ('xhty', 'qujk')");
             int mark = Services.Records("sms.jsonl").Count;

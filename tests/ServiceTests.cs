@@ -122,11 +122,18 @@ namespace Tests
             int mark = Services.Records("datasync.jsonl").Count;
             using (上海直报 screen = App.Screen())
             {
+                // Refused without a token: nothing is taken as sent.
+                screen.DataSync("", "");
+                screen.DeleteData("", "");
+                Assert.Equal(new object[] { null, null }, Db.Rows("select stucodeversion, delversion from report_VersionTab where code='123456789'").Single().Values);
+
                 screen.DataSync("token-1", "0x0000000000000101");
                 screen.DeleteData("token-1", "");
             }
             var calls = Services.Since("datasync.jsonl", mark);
-            Assert.Equal("乙", (string)calls.Single(c => (string)c["action"] == "post")["record"]["studentName"]);
+            JToken record = calls.Single(c => (string)c["action"] == "post")["record"];
+            Assert.Equal("乙", (string)record["studentName"]);
+            Assert.Equal(new DateTime(2026, 12, 2), (DateTime)record["absenceDate"]);
             Assert.Equal(new[] { "d1", "d2" }, calls.Where(c => (string)c["action"] == "delete").Select(c => (string)c["code"]));
             Assert.Equal("token-1", (string)calls[0]["token"]);
             var version = Db.Rows("select * from report_VersionTab where code='123456789'").Single();

@@ -18,6 +18,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using java.security;
@@ -99,7 +100,7 @@ namespace StandInServices
             }
             else if (path == "/room/send/file")
             {
-                answer = Robot(query, body);
+                answer = Robot(query, FilePart(request.ContentType, body));
             }
             else if (path == "/edu_health/api/GetfeverInfo.jsp")
             {
@@ -150,15 +151,15 @@ namespace StandInServices
         }
 
         /// <summary>
-        /// Group-chat robot: the body is the file sent to the room.
+        /// Group-chat robot: the file part of the multipart/form-data body is the file sent to the room.
         /// </summary>
         private static object Robot(NameValueCollection query, byte[] body)
         {
             string room = query["room"];
             string type = query["type"];
-            if (string.IsNullOrEmpty(room) || (type != "jpg" && type != "xls") || body.Length == 0)
+            if (string.IsNullOrEmpty(room) || (type != "jpg" && type != "xls") || body == null || body.Length == 0)
             {
-                return new { code = 400, msg = "room, type (jpg or xls) and a file are needed" };
+                return new { code = 400, msg = "room, type (jpg or xls) and a multipart/form-data part named file are needed" };
             }
             string folder = Path.Combine(data, "robot", room);
             Directory.CreateDirectory(folder);
@@ -166,6 +167,29 @@ namespace StandInServices
             File.WriteAllBytes(file, body);
             Record("robot.jsonl", new { room, type, fileName = query["fileName"], file, bytes = body.Length, time = DateTime.Now });
             return new { code = 0, msg = "sent", file = Path.GetFileName(file) };
+        }
+
+        /// <summary>
+        /// The content of the part named file of a multipart/form-data body; null when there is none.
+        /// </summary>
+        private static byte[] FilePart(string contentType, byte[] body)
+        {
+            Match boundary = Regex.Match(contentType ?? "", "boundary=\"?([^;\"]+)");
+            if (!boundary.Success)
+            {
+                return null;
+            }
+            // Latin-1 maps each byte to one char and back, so the file's bytes come through unchanged.
+            Encoding bytes = Encoding.GetEncoding("ISO-8859-1");
+            foreach (string part in bytes.GetString(body).Split(new[] { "--" + boundary.Groups[1].Value }, StringSplitOptions.None))
+            {
+                int headersEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (headersEnd >= 0 && part.Length >= headersEnd + 6 && part.EndsWith("\r\n") && Regex.IsMatch(part.Substring(0, headersEnd), "^\\s*Content-Disposition: *form-data;.*\\bname=\"file\"", RegexOptions.IgnoreCase | RegexOptions.Multiline))
+                {
+                    return bytes.GetBytes(part.Substring(headersEnd + 4, part.Length - headersEnd - 6));
+                }
+            }
+            return null;
         }
 
         /// <summary>
