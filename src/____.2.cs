@@ -173,7 +173,7 @@ namespace CompanyServer
 
                             for (int i = 0; i < xxs.Split('|').Length; i++)
                             {
-                                string param = "username=<SMS_USERNAME>&password=<SMS_PASSWORD>&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
 
                                 Root root = new Root();
                                 string jsonResult = string.Empty;
@@ -374,7 +374,7 @@ namespace CompanyServer
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
                             for (int i = 0; i < xxs.Split('|').Length; i++)
                             {
-                                string param = "username=<SMS_USERNAME>&password=<SMS_PASSWORD>&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
                                 Root root = new Root();
                                 string jsonResult = string.Empty;
                                 try
@@ -577,7 +577,7 @@ namespace CompanyServer
 
                             for (int i = 0; i < xxs.Split('|').Length; i++)
                             {
-                                string param = "username=<SMS_USERNAME>&password=<SMS_PASSWORD>&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
 
                                 Root root = new Root();
                                 string jsonResult = string.Empty;

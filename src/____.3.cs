@@ -185,7 +185,7 @@ namespace CompanyServer
                             var pitem = pnumber.Split('|');
                             for (int j = 0; j < pitem.Length; j++)
                             {
-                                var getpara = "username=SMS_USERNAME&password=SMS_PASSWORD&destAddr=" + pitem[j] + "&content=" + messag + "&reqReport=true";
+                                var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pitem[j] + "&content=" + messag + "&reqReport=true";
                                 Root rootobj = new Root();
                                 string restr = string.Empty;
                                 try
@@ -388,7 +388,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     {
                                         Phonenum = Phonenum.TrimEnd(',');
                                         var messag = HttpUtility.UrlEncode(message2, Encoding.Default);
-                                        var getpara = "username=SMS_USERNAME&password=SMS_PASSWORD&destAddr=" + Phonenum + "&content=" + messag + "&reqReport=true";
+                                        var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + Phonenum + "&content=" + messag + "&reqReport=true";
                                         Root rootobj = new Root();
                                         string restr = string.Empty;
                                         try
@@ -485,7 +485,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                     {
                                         Phonenum = Phonenum.TrimEnd(',');
                                         var messag = HttpUtility.UrlEncode(message2, Encoding.Default);
-                                        var getpara = "username=SMS_USERNAME&password=SMS_PASSWORD&destAddr=" + Phonenum + "&content=" + messag + "&reqReport=true";
+                                        var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + Phonenum + "&content=" + messag + "&reqReport=true";
                                         Root rootobj = new Root();
                                         string restr = string.Empty;
                                         try
@@ -699,7 +699,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             for (int j = 0; j < pitem.Length; j++)
                             {
 
-                                var getpara = "username=SMS_USERNAME&password=SMS_PASSWORD&destAddr=" + pitem[j].ToString() + "&content=" + messag + "&reqReport=true";
+                                var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pitem[j].ToString() + "&content=" + messag + "&reqReport=true";
                                 Root rootobj = new Root();
                                 string restr = string.Empty;
                                 try

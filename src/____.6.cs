@@ -64,7 +64,7 @@ namespace CompanyServer
                     if (!string.IsNullOrEmpty(str))
                     {
                         string str3 = HttpUtility.UrlEncode(mess, Encoding.Default);
-                        string paramStr = "username=SMS_USERNAME&password=SMS_PASSWORD&destAddr=" + str + "&content=" + str3 + "&reqReport=true";
+                        string paramStr = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + str + "&content=" + str3 + "&reqReport=true";
                         Root root = new Root();
                         string json = string.Empty;
                         try

@@ -158,7 +158,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             var phspilders = phspilder.Split('|');
                             for (int i = 0; i < phspilders.Length; i++)
                             {
-                                string addStringx = "username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&destAddr=" + phspilders[i] + "&content=" + c001 + "&reqReport=true";
+                                string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilders[i] + "&content=" + c001 + "&reqReport=true";
                                 Root back001 = new Root();
                                 string backs = string.Empty;
                                 try
@@ -325,7 +325,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         ph = ph.TrimEnd(',');
                                         string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
                                         string phspilder = ph.TrimEnd(',');
-                                        string addStringx = "username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
+                                        string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
                                         Root back001 = new Root();
                                         string backs = string.Empty;
                                         try
@@ -419,7 +419,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         ph = ph.TrimEnd(',');
                                         string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
                                         string phspilder = ph.TrimEnd(',');
-                                        string addStringx = "username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
+                                        string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
                                         Root back001 = new Root();
                                         string backs = string.Empty;
                                         try
@@ -602,7 +602,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             Action.ResetTable("Report_PhoneMessage");
 
                             string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
-                            string addStringx = "username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&destAddr=" + curphone + "&content=" + content001 + "&reqReport=true";
+                            string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + curphone + "&content=" + content001 + "&reqReport=true";
                             //发送短信开始
                             Root back001 = new Root();
                             string backs = string.Empty;
