@@ -273,7 +273,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                 using (MAction action1 = new MAction("adf_datadic", conn))
                 {
                     MDataTable tb1 = action1.Select(" diccode='mrsprphone' ");
-                    phone = (tb1.Rows[0] ?? new MDataRow()).Get<string>("dicvalue", "");
+                    phone = (tb1.Rows.Count > 0 ? tb1.Rows[0] : new MDataRow()).Get<string>("dicvalue", "");
                    
                 }
                
