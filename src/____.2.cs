@@ -127,7 +127,6 @@ namespace CompanyServer
                         {
 
                             ma.ResetTable("Report_PhoneMessage_detail");
-                            intw++;
                             ma.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             ma.Set("MessageCode", messageCode);
                             ma.Set("SendCommunityCode", item.Get<string>("CommunityName", ""));
@@ -138,7 +137,7 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (intw % 100 == 0)
+                                if (++intw % 100 == 0)
                                 {
                                     xxs += currentphone + "|";
                                 }
@@ -167,7 +166,7 @@ namespace CompanyServer
                         if (!string.IsNullOrEmpty(xxs))
                         {
 
-                            xxs = xxs.TrimEnd(',');
+                            xxs = xxs.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
 
@@ -329,7 +328,6 @@ namespace CompanyServer
                         {
 
                             ma.ResetTable("Report_PhoneMessage_detail");
-                            intw++;
                             ma.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             ma.Set("MessageCode", messageCode);
                             ma.Set("SendCommunityCode", item.Get<string>("CommunityName", ""));
@@ -340,7 +338,7 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (intw % 100 == 0)
+                                if (++intw % 100 == 0)
                                 {
                                     xxs += currentphone + "|";
                                 }
@@ -369,7 +367,7 @@ namespace CompanyServer
                         if (!string.IsNullOrEmpty(xxs))
                         {
 
-                            xxs = xxs.TrimEnd(',');
+                            xxs = xxs.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
                             for (int i = 0; i < xxs.Split('|').Length; i++)
@@ -531,7 +529,6 @@ namespace CompanyServer
                         {
 
                             ma.ResetTable("Report_PhoneMessage_detail");
-                            intw++;
                             ma.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             ma.Set("MessageCode", messageCode);
                             ma.Set("SendCommunityCode", item.Get<string>("CommunityName", ""));
@@ -542,7 +539,7 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (intw % 100 == 0)
+                                if (++intw % 100 == 0)
                                 {
                                     xxs += currentphone + "|";
                                 }
@@ -571,7 +568,7 @@ namespace CompanyServer
                         if (!string.IsNullOrEmpty(xxs))
                         {
 
-                            xxs = xxs.TrimEnd(',');
+                            xxs = xxs.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
 

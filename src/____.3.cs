@@ -139,7 +139,6 @@ namespace CompanyServer
                         foreach (var rows in leadersAndPhone.Rows)
                         {
                             maction.ResetTable("Report_PhoneMessage_detail");
-                            n++;
                             maction.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             maction.Set("MessageCode", messageCode);
                             maction.Set("SendCommunityCode", rows.Get<string>("CommunityName", ""));
@@ -152,7 +151,7 @@ namespace CompanyServer
                             {
                                 Phonenum += ph + ",";
                                 //每隔100条 一个
-                                if (n % 100 == 0)
+                                if (++n % 100 == 0)
                                 {
                                     pnumber = pnumber + ph + "|";
                                 }
@@ -180,7 +179,7 @@ namespace CompanyServer
                         if (!string.IsNullOrEmpty(Phonenum))
                         {
                             Phonenum = Phonenum.TrimEnd(',');
-                            pnumber = pnumber.TrimEnd(',');
+                            pnumber = pnumber.TrimEnd(',', '|');
                             var messag = HttpUtility.UrlEncode(message, Encoding.Default);
                             var pitem = pnumber.Split('|');
                             for (int j = 0; j < pitem.Length; j++)
@@ -651,7 +650,6 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         foreach (var rows in leadersAndPhone.Rows)
                         {
                             maction.ResetTable("Report_PhoneMessage_detail");
-                            n++;
                             maction.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             maction.Set("MessageCode", messageCode);
                             maction.Set("SendCommunityCode", rows.Get<string>("CommunityName", ""));
@@ -664,7 +662,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             {
                                 Phonenum = Phonenum + m + ",";
                                 //每隔100条 一个
-                                if (n % 100 == 0)
+                                if (++n % 100 == 0)
                                 {
                                     pnumber = pnumber + m + "|";
                                 }
@@ -693,7 +691,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         if (!string.IsNullOrEmpty(Phonenum))
                         {
                             Phonenum = Phonenum.TrimEnd(',');
-                            pnumber = pnumber.TrimEnd(',');
+                            pnumber = pnumber.TrimEnd(',', '|');
                             var messag = HttpUtility.UrlEncode(message2, Encoding.Default);
                             var pitem = pnumber.Split('|');
                             for (int j = 0; j < pitem.Length; j++)

@@ -114,7 +114,6 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         foreach (MDataRow dr in dt001v001.Rows)
                         {
                             Action.ResetTable("Report_PhoneMessage_detail");
-                            rowscount++;
                             Action.Set("MessageDetailCode", Guid.NewGuid().ToString());
                             Action.Set("MessageCode", MessageCode);
                             Action.Set("SendCommunityCode", dr.Get<string>("CommunityName", ""));
@@ -126,7 +125,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             if (CheckPhoneIsAble(phonexa))
                             {
                                 allphone += phonexa + ",";
-                                if (rowscount % 100 == 0)
+                                if (++rowscount % 100 == 0)
                                 {
                                     ph = ph + phonexa + "|";
                                 }
@@ -151,7 +150,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         if (!string.IsNullOrEmpty(allphone))
                         {
                             allphone = allphone.TrimEnd(',');
-                            ph = ph.TrimEnd(',');
+                            ph = ph.TrimEnd(',', '|');
 
                             string c001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
                             string phspilder = ph.TrimEnd(',');
