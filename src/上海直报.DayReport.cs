@@ -20,23 +20,23 @@ namespace CompanyServer
     {
         public void DoSentAllDayReport(string conn, string phonestr, string mess, string groupstr = "")
         {
-            string str = string.Empty;
-            string[] strArray = phonestr.Split(new char[] { ',' });
-            foreach (string str2 in strArray)
+            string phones = string.Empty;
+            string[] numbers = phonestr.Split(new char[] { ',' });
+            foreach (string phone in numbers)
             {
-                if (CheckPhoneIsAble(str2))
+                if (CheckPhoneIsAble(phone))
                 {
-                    str = str + str2 + ",";
+                    phones = phones + phone + ",";
                 }
             }
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(phones))
             {
-                str = str.TrimEnd(new char[] { ',' });
+                phones = phones.TrimEnd(new char[] { ',' });
             }
             using (MAction action = new MAction("Report_PhoneMessage", conn))
             {
                 this.cache.Clear();
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(phones))
                 {
                     action.BeginTransation();
                     string guid = Guid.NewGuid().ToString();
@@ -47,7 +47,7 @@ namespace CompanyServer
                     action.Set("SendCityName", "上海市");
                     action.Set("SendCountyName", "市级日报短信");
                     action.Set("SchoolCode", "");
-                    action.Set("PhoneNumber", str);
+                    action.Set("PhoneNumber", phones);
                     if (!action.Insert())
                     {
                         action.RollBack();
@@ -61,15 +61,15 @@ namespace CompanyServer
                     action.Set("message", mess);
                     action.Set("SchoolCodeArr", "");
                     action.Set("lettertype", 0);
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(phones))
                     {
-                        string str3 = HttpUtility.UrlEncode(mess, Encoding.Default);
-                        string paramStr = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + str + "&content=" + str3 + "&reqReport=true";
+                        string content = HttpUtility.UrlEncode(mess, Encoding.Default);
+                        string paramStr = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phones + "&content=" + content + "&reqReport=true";
                         Root root = new Root();
                         string json = string.Empty;
                         try
                         {
-                            json = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", paramStr);
+                            json = HttpGet(SmsGateway + "/api/http/SendSmsMessage", paramStr);
                             
                             root = JsonConvert.DeserializeObject<Root>(json);
                             action.Set("batchId", root.batchId);
@@ -270,24 +270,21 @@ namespace CompanyServer
         public ExeMsgInfo ReportInAll(MDataTable dtInfo, int typeindex = 0, string groupstr = "")
         {
             
-            string str = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-            ExeMsgInfo info = null;
-            string str2 = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-            string str3 = string.Empty;
-            int pageIndex = 1;
+            string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+            int pageCount = 1;
             int recordCount = 0;
             if ((typeindex == 1) || (typeindex == 2))
             {
-                var TipMsgs = string.Empty;
+                var fileToSave = string.Empty;
                 
-                var rptresult = GetNotTimelyList(this.con, Convert.ToDateTime(str).ToString("yyyy-MM-dd"), "", "", 1, 99999, "", ref recordCount, ref pageIndex, "1", "", "", "未报", "", "") ?? new MDataTable();
+                var rptresult = GetNotTimelyList(this.con, Convert.ToDateTime(now).ToString("yyyy-MM-dd"), "", "", 1, 99999, "", ref recordCount, ref pageCount, "1", "", "", "未报", "", "") ?? new MDataTable();
                 if (rptresult.Rows.Count <= 0) //没有未报的
                 {
                     return null;
                 }
 
-                  ExcelHelper.ToSaveExcel2(rptresult, "全市每日未及时上报因病缺课缺勤报告学校表导出.xlsx", "晨报表", "", ref TipMsgs);
-                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + TipMsgs);
+                  ExcelHelper.ToSaveExcel2(rptresult, "全市每日未及时上报因病缺课缺勤报告学校表导出.xlsx", "晨报表", "", ref fileToSave);
+                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
                 Worksheet worksheet = workbook.Worksheets[0];
                 worksheet.PageSetup.LeftMargin = 0.0;
                 worksheet.PageSetup.RightMargin = 0.0;
@@ -302,106 +299,106 @@ namespace CompanyServer
                 render.ToImage(0, filename); //保存到本地
                 if (!string.IsNullOrEmpty(groupstr))
                 {
-                    string[] strArray = groupstr.Split(new char[] { ',' });
-                    foreach (string str6 in strArray)
+                    string[] rooms = groupstr.Split(new char[] { ',' });
+                    foreach (string room in rooms)
                     {
-                        string str7 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str6 + "&type=jpg", filename, "");
-                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报明细图片返回值：" + str7, Application.StartupPath + "/log");
+                        string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报明细图片返回值：" + result, Application.StartupPath + "/log");
                     }
                 }
                 return null;
             }
             if ((typeindex == 3) || (typeindex == 4))
             {
-                var TipMsgs = string.Empty;
-                string[] strArray2 = new string[] { Convert.ToDateTime(str).ToString("yyyy-MM-dd") };
-                MDataTable censusList = this.GetCensusList(this.con, "未午检打卡", "", "", "", "", strArray2, "", 1, 0x270f, "", ref recordCount, ref pageIndex, "","");
+                var fileToSave = string.Empty;
+                string[] dates = new string[] { Convert.ToDateTime(now).ToString("yyyy-MM-dd") };
+                MDataTable censusList = this.GetCensusList(this.con, "未午检打卡", "", "", "", "", dates, "", 1, 9999, "", ref recordCount, ref pageCount, "","");
                 if (censusList.Rows.Count <= 0)
                 {
                     return null;
                 }
-                ExcelHelper.ToSaveExcel2(censusList, "午检打卡报表导出.xlsx", "午检表", "", ref TipMsgs);
-                Workbook workbook2 = new Workbook(Application.StartupPath + "/upload/" + TipMsgs);
-                Worksheet worksheet2 = workbook2.Worksheets[0];
-                worksheet2.PageSetup.LeftMargin = 0.0;
-                worksheet2.PageSetup.RightMargin = 0.0;
-                worksheet2.PageSetup.BottomMargin = 0.0;
-                worksheet2.PageSetup.TopMargin = 0.0;
-                Aspose.Cells.Rendering.ImageOrPrintOptions options2 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options2.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                options2.OnePagePerSheet = true;
-                options2.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                Aspose.Cells.Rendering.SheetRender render2 = new Aspose.Cells.Rendering.SheetRender(worksheet2, options2);
-                string str10 = Application.StartupPath + "/upload/午检表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                render2.ToImage(0, str10);
+                ExcelHelper.ToSaveExcel2(censusList, "午检打卡报表导出.xlsx", "午检表", "", ref fileToSave);
+                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
+                Worksheet worksheet = workbook.Worksheets[0];
+                worksheet.PageSetup.LeftMargin = 0.0;
+                worksheet.PageSetup.RightMargin = 0.0;
+                worksheet.PageSetup.BottomMargin = 0.0;
+                worksheet.PageSetup.TopMargin = 0.0;
+                Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                options.OnePagePerSheet = true;
+                options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
+                string filename = Application.StartupPath + "/upload/午检表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                render.ToImage(0, filename);
                 if (!string.IsNullOrEmpty(groupstr))
                 {
-                    string[] strArray3 = groupstr.Split(new char[] { ',' });
-                    foreach (string str11 in strArray3)
+                    string[] rooms = groupstr.Split(new char[] { ',' });
+                    foreach (string room in rooms)
                     {
-                        string str12 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str11 + "&type=jpg", str10, "");
-                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检明细图片返回值：" + str12, Application.StartupPath + "/log");
+                        string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检明细图片返回值：" + result, Application.StartupPath + "/log");
                     }
                 }
                 return null;
             }
             if (typeindex == 6)
             {
-                string str13 = "";
-                ExcelHelper.ToSaveExcel2(dtInfo, "聚集发热苗子汇总表格导出.xlsx", "聚集发热苗子汇总表格", "聚集性发热病例汇总" + System.DateTime.Now.ToString("MMddHHmmss"), ref str13);
+                string fileToSave = "";
+                ExcelHelper.ToSaveExcel2(dtInfo, "聚集发热苗子汇总表格导出.xlsx", "聚集发热苗子汇总表格", "聚集性发热病例汇总" + System.DateTime.Now.ToString("MMddHHmmss"), ref fileToSave);
                 if (dtInfo.Rows.Count <= 0)
                 {
                     return null;
                 }
-                Workbook workbook3 = new Workbook(Application.StartupPath + "/upload/" + str13);
-                Worksheet worksheet3 = workbook3.Worksheets[0];
-                worksheet3.PageSetup.LeftMargin = 0.0;
-                worksheet3.PageSetup.RightMargin = 0.0;
-                worksheet3.PageSetup.BottomMargin = 0.0;
-                worksheet3.PageSetup.TopMargin = 0.0;
-                Aspose.Cells.Rendering.ImageOrPrintOptions options3 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options3.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                options3.OnePagePerSheet = true;
-                options3.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                Aspose.Cells.Rendering.SheetRender render3 = new Aspose.Cells.Rendering.SheetRender(worksheet3, options3);
-                string str15 = Application.StartupPath + "/upload/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                render3.ToImage(0, str15);
+                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
+                Worksheet worksheet = workbook.Worksheets[0];
+                worksheet.PageSetup.LeftMargin = 0.0;
+                worksheet.PageSetup.RightMargin = 0.0;
+                worksheet.PageSetup.BottomMargin = 0.0;
+                worksheet.PageSetup.TopMargin = 0.0;
+                Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                options.OnePagePerSheet = true;
+                options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
+                string filename = Application.StartupPath + "/upload/" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                render.ToImage(0, filename);
                 if (!string.IsNullOrEmpty(groupstr))
                 {
-                    string[] strArray4 = groupstr.Split(new char[] { ',' });
-                    foreach (string str16 in strArray4)
+                    string[] rooms = groupstr.Split(new char[] { ',' });
+                    foreach (string room in rooms)
                     {
-                        string str17 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str16 + "&type=jpg", str15, "");
-                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "聚集发热返回值：" + str17, Application.StartupPath + "/log");
+                        string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "聚集发热返回值：" + result, Application.StartupPath + "/log");
                     }
                 }
                 return null;
             }
             if (typeindex == 8)
             {
-                string str18 = "";
-                string strsheetname = Convert.ToDateTime(str).Month + " 月" + Convert.ToDateTime(str).Day + " 日截止 " + Convert.ToDateTime(str).ToString("HH:mm") + "全市因病缺课缺勤直报系统午检打卡情况";
-                ExcelHelper.ToSaveExcel(dtInfo, "午检打卡报表导出(日报).xlsx", "午检表", strsheetname, ref str18);
-                Workbook workbook4 = new Workbook(Application.StartupPath + "/upload/" + str18);
-                Worksheet worksheet4 = workbook4.Worksheets[0];
-                worksheet4.PageSetup.LeftMargin = 0.0;
-                worksheet4.PageSetup.RightMargin = 0.0;
-                worksheet4.PageSetup.BottomMargin = 0.0;
-                worksheet4.PageSetup.TopMargin = 0.0;
-                Aspose.Cells.Rendering.ImageOrPrintOptions options4 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options4.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                options4.OnePagePerSheet = true;
-                options4.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                Aspose.Cells.Rendering.SheetRender render4 = new Aspose.Cells.Rendering.SheetRender(worksheet4, options4);
-                string str20 = Application.StartupPath + "/upload/午检表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                render4.ToImage(0, str20);
+                string fileToSave = "";
+                string title = Convert.ToDateTime(now).Month + " 月" + Convert.ToDateTime(now).Day + " 日截止 " + Convert.ToDateTime(now).ToString("HH:mm") + "全市因病缺课缺勤直报系统午检打卡情况";
+                ExcelHelper.ToSaveExcel(dtInfo, "午检打卡报表导出(日报).xlsx", "午检表", title, ref fileToSave);
+                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
+                Worksheet worksheet = workbook.Worksheets[0];
+                worksheet.PageSetup.LeftMargin = 0.0;
+                worksheet.PageSetup.RightMargin = 0.0;
+                worksheet.PageSetup.BottomMargin = 0.0;
+                worksheet.PageSetup.TopMargin = 0.0;
+                Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                options.OnePagePerSheet = true;
+                options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
+                string filename = Application.StartupPath + "/upload/午检表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                render.ToImage(0, filename);
                 if (!string.IsNullOrEmpty(groupstr))
                 {
-                    string[] strArray5 = groupstr.Split(new char[] { ',' });
-                    foreach (string str21 in strArray5)
+                    string[] rooms = groupstr.Split(new char[] { ',' });
+                    foreach (string room in rooms)
                     {
-                        string str22 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str21 + "&type=jpg", str20, "");
-                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检打卡报表返回值：" + str22, Application.StartupPath + "/log");
+                        string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "午检打卡报表返回值：" + result, Application.StartupPath + "/log");
                     }
                 }
                 
@@ -409,91 +406,91 @@ namespace CompanyServer
             }
             if (typeindex == 9)
             {
-                string str23 = "";
-                string str24 = Convert.ToDateTime(str).Month + " 月" + Convert.ToDateTime(str).Day + " 日截止 " + Convert.ToDateTime(str).ToString("HH:mm") + "全市因病缺课缺勤直报系统上报情况";
-                ExcelHelper.ToSaveExcel(dtInfo, "上报统计表导出(日报).xlsx", "上报表", str24, ref str23);
-                Workbook workbook5 = new Workbook(Application.StartupPath + "/upload/" + str23);
-                Worksheet worksheet5 = workbook5.Worksheets[0];
-                worksheet5.PageSetup.LeftMargin = 0.0;
-                worksheet5.PageSetup.RightMargin = 0.0;
-                worksheet5.PageSetup.BottomMargin = 0.0;
-                worksheet5.PageSetup.TopMargin = 0.0;
-                Aspose.Cells.Rendering.ImageOrPrintOptions options5 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                options5.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                options5.OnePagePerSheet = true;
-                options5.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                Aspose.Cells.Rendering.SheetRender render5 = new Aspose.Cells.Rendering.SheetRender(worksheet5, options5);
-                string str26 = Application.StartupPath + "/upload/上报表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                render5.ToImage(0, str26);
+                string fileToSave = "";
+                string title = Convert.ToDateTime(now).Month + " 月" + Convert.ToDateTime(now).Day + " 日截止 " + Convert.ToDateTime(now).ToString("HH:mm") + "全市因病缺课缺勤直报系统上报情况";
+                ExcelHelper.ToSaveExcel(dtInfo, "上报统计表导出(日报).xlsx", "上报表", title, ref fileToSave);
+                Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
+                Worksheet worksheet = workbook.Worksheets[0];
+                worksheet.PageSetup.LeftMargin = 0.0;
+                worksheet.PageSetup.RightMargin = 0.0;
+                worksheet.PageSetup.BottomMargin = 0.0;
+                worksheet.PageSetup.TopMargin = 0.0;
+                Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                options.OnePagePerSheet = true;
+                options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
+                string filename = Application.StartupPath + "/upload/上报表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                render.ToImage(0, filename);
                 if (!string.IsNullOrEmpty(groupstr))
                 {
-                    string[] strArray6 = groupstr.Split(new char[] { ',' });
-                    foreach (string str27 in strArray6)
+                    string[] rooms = groupstr.Split(new char[] { ',' });
+                    foreach (string room in rooms)
                     {
-                        string str28 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str27 + "&type=jpg", str26, "");
-                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报统计表返回值：" + str28, Application.StartupPath + "/log");
+                        string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "上报统计表返回值：" + result, Application.StartupPath + "/log");
                     }
                 }
                 return null;
             }
             if (typeindex == 10)
             {
-                string str29 = "";
-                MDataTable table2 = this.GetDayList(this.con, 11);
-                if (table2.Rows.Count > 0)
+                string fileToSave = "";
+                MDataTable details = this.GetDayList(this.con, 11);
+                if (details.Rows.Count > 0)
                 {
-                    string str30 = Convert.ToDateTime(str).Month + " 月" + Convert.ToDateTime(str).Day + " 日截止 " + Convert.ToDateTime(str).ToString("HH:mm") + "全市因病缺课缺勤直报系统发热处置闭环情况";
-                    ExcelHelper.ToExcelmian(dtInfo, table2, "发热处置闭环情况导出(日报).xlsx", "闭环表", ref str29, str30);
-                    Workbook workbook6 = new Workbook(Application.StartupPath + "/upload/" + str29);
-                    Worksheet worksheet6 = workbook6.Worksheets[0];
-                    worksheet6.PageSetup.LeftMargin = 0.0;
-                    worksheet6.PageSetup.RightMargin = 0.0;
-                    worksheet6.PageSetup.BottomMargin = 0.0;
-                    worksheet6.PageSetup.TopMargin = 0.0;
-                    Aspose.Cells.Rendering.ImageOrPrintOptions options6 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                    options6.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                    options6.OnePagePerSheet = true;
-                    options6.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                    Aspose.Cells.Rendering.SheetRender render6 = new Aspose.Cells.Rendering.SheetRender(worksheet6, options6);
-                    string str32 = Application.StartupPath + "/upload/闭环表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                    render6.ToImage(0, str32);
+                    string title = Convert.ToDateTime(now).Month + " 月" + Convert.ToDateTime(now).Day + " 日截止 " + Convert.ToDateTime(now).ToString("HH:mm") + "全市因病缺课缺勤直报系统发热处置闭环情况";
+                    ExcelHelper.ToExcelmian(dtInfo, details, "发热处置闭环情况导出(日报).xlsx", "闭环表", ref fileToSave, title);
+                    Workbook workbook = new Workbook(Application.StartupPath + "/upload/" + fileToSave);
+                    Worksheet worksheet = workbook.Worksheets[0];
+                    worksheet.PageSetup.LeftMargin = 0.0;
+                    worksheet.PageSetup.RightMargin = 0.0;
+                    worksheet.PageSetup.BottomMargin = 0.0;
+                    worksheet.PageSetup.TopMargin = 0.0;
+                    Aspose.Cells.Rendering.ImageOrPrintOptions options = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                    options.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                    options.OnePagePerSheet = true;
+                    options.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                    Aspose.Cells.Rendering.SheetRender render = new Aspose.Cells.Rendering.SheetRender(worksheet, options);
+                    string filename = Application.StartupPath + "/upload/闭环表" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                    render.ToImage(0, filename);
                     if (!string.IsNullOrEmpty(groupstr))
                     {
-                        string[] strArray7 = groupstr.Split(new char[] { ',' });
-                        foreach (string str33 in strArray7)
+                        string[] rooms = groupstr.Split(new char[] { ',' });
+                        foreach (string room in rooms)
                         {
-                            string str34 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str33 + "&type=jpg", str32, "");
-                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str34, Application.StartupPath + "/log");
+                            string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", filename, "");
+                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + result, Application.StartupPath + "/log");
                         }
                     }
-                    Worksheet worksheet7 = workbook6.Worksheets[1];
-                    worksheet7.PageSetup.LeftMargin = 0.0;
-                    worksheet7.PageSetup.RightMargin = 0.0;
-                    worksheet7.PageSetup.BottomMargin = 0.0;
-                    worksheet7.PageSetup.TopMargin = 0.0;
-                    Aspose.Cells.Rendering.ImageOrPrintOptions options7 = new Aspose.Cells.Rendering.ImageOrPrintOptions();
-                    options7.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
-                    options7.OnePagePerSheet = true;
-                    options7.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
-                    Aspose.Cells.Rendering.SheetRender render7 = new Aspose.Cells.Rendering.SheetRender(worksheet7, options7);
-                    string str35 = Application.StartupPath + "/upload/闭环明细" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                    render7.ToImage(0, str35);
+                    Worksheet detailWorksheet = workbook.Worksheets[1];
+                    detailWorksheet.PageSetup.LeftMargin = 0.0;
+                    detailWorksheet.PageSetup.RightMargin = 0.0;
+                    detailWorksheet.PageSetup.BottomMargin = 0.0;
+                    detailWorksheet.PageSetup.TopMargin = 0.0;
+                    Aspose.Cells.Rendering.ImageOrPrintOptions detailOptions = new Aspose.Cells.Rendering.ImageOrPrintOptions();
+                    detailOptions.ImageFormat = System.Drawing.Imaging.ImageFormat.Png;
+                    detailOptions.OnePagePerSheet = true;
+                    detailOptions.PrintingPage = Aspose.Cells.PrintingPageType.IgnoreBlank;
+                    Aspose.Cells.Rendering.SheetRender detailRender = new Aspose.Cells.Rendering.SheetRender(detailWorksheet, detailOptions);
+                    string detailFilename = Application.StartupPath + "/upload/闭环明细" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+                    detailRender.ToImage(0, detailFilename);
                     if (!string.IsNullOrEmpty(groupstr))
                     {
-                        string[] strArray8 = groupstr.Split(new char[] { ',' });
-                        foreach (string str36 in strArray8)
+                        string[] rooms = groupstr.Split(new char[] { ',' });
+                        foreach (string room in rooms)
                         {
-                            string str37 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str36 + "&type=jpg", str35, "");
-                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str37, Application.StartupPath + "/log");
+                            string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=jpg", detailFilename, "");
+                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + result, Application.StartupPath + "/log");
                         }
                     }
                     if (!string.IsNullOrEmpty(groupstr))
                     {
-                        string[] strArray9 = groupstr.Split(new char[] { ',' });
-                        foreach (string str38 in strArray9)
+                        string[] rooms = groupstr.Split(new char[] { ',' });
+                        foreach (string room in rooms)
                         {
-                            string str39 = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + str38 + "&type=xls&fileName=发热处置闭环情况(日报)" + System.DateTime.Now.ToString("yyyy-MM-dd:hh:mm"), Application.StartupPath + "/upload/" + str29, "");
-                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + str39, Application.StartupPath + "/log");
+                            string result = ServerClass.HttpPostByFile(ChatRobot + "/room/send/file?room=" + room + "&type=xls&fileName=发热处置闭环情况(日报)" + System.DateTime.Now.ToString("yyyy-MM-dd:hh:mm"), Application.StartupPath + "/upload/" + fileToSave, "");
+                            LogHelper.WriteLog(System.DateTime.Now.ToString() + "闭环表返回值：" + result, Application.StartupPath + "/log");
                         }
                     }
                 }
@@ -510,8 +507,8 @@ namespace CompanyServer
                     string phoneNumber = string.Empty;
                     phoneNumber = (DbService.GetOne("adf_datadic", "diccode='rbldcellphone'", "", false) ?? new MDataRow()).Get<string>("dicvalue", "");
                     MDataRow dataRow = new MDataRow(DBTool.GetColumns("report_timingsend"));
-                    string str2 = Guid.NewGuid().ToString();
-                    dataRow.Set("timingsendcode", str2);
+                    string timingsendcode = Guid.NewGuid().ToString();
+                    dataRow.Set("timingsendcode", timingsendcode);
                     dataRow.Set("sendmessage", curAnswer);
                     dataRow.Set("sendphone", phoneNumber);
                     dataRow.Set("wxteamname", "");
@@ -536,15 +533,15 @@ namespace CompanyServer
         public ExeMsgInfo AddByTimingsend(MDataRow dataRow)
         {
             ExeMsgInfo info = new ExeMsgInfo();
-            string str = dataRow.Get<string>("sendmessage", "");
-            if (string.IsNullOrEmpty(str))
+            string sendmessage = dataRow.Get<string>("sendmessage", "");
+            if (string.IsNullOrEmpty(sendmessage))
             {
                 info.RetStatus = 400;
                 info.RetValue = "发送内容不能为空";
                 return info;
             }
-            string str2 = dataRow.Get<string>("sendphone", "");
-            if (string.IsNullOrEmpty(str2))
+            string sendphone = dataRow.Get<string>("sendphone", "");
+            if (string.IsNullOrEmpty(sendphone))
             {
                 info.RetStatus = 400;
                 info.RetValue = "发送号码不能为空";
@@ -586,11 +583,10 @@ namespace CompanyServer
         public MDataTable GetNotTimelyList(string conn, string startdate, string countyname, string communityname, int pageIndex, int pageSize, string orderBy, ref int recordCount, ref int pageCount, string wurenleixing = "1", string expWhere = "", string schooltypename = "", string istype = "", string gradesStr = "", string isinternational = "")
         {
             string strWhere = " 1=1 ";
-            string expWhere2 = " 1=1 ";
-            string str3 = string.Empty;
+            string dtime = string.Empty;
             using (MAction action = new MAction("adf_datadic", conn))
             {
-                str3 = (action.Select("diccode='daytimeOne1'") ?? new MDataTable()).Rows[0].Get<string>("dicvalue", "");
+                dtime = (action.Select("diccode='daytimeOne1'") ?? new MDataTable()).Rows[0].Get<string>("dicvalue", "");
             }
             if (!string.IsNullOrEmpty(countyname))
             {
@@ -617,43 +613,43 @@ namespace CompanyServer
             {
                 strWhere = strWhere + " and isinternational =" + DbService.SetQuotesValue(isinternational, true);
             }
-            string str4 = string.Empty;
+            string studenttablewhere = string.Empty;
             if (!string.IsNullOrEmpty(gradesStr))
             {
-                string[] strArray = gradesStr.Split(new char[] { ',' });
-                string str5 = string.Empty;
+                string[] gradearr = gradesStr.Split(new char[] { ',' });
+                string gradearrwhere = string.Empty;
                 int num = 0;
-                foreach (string str6 in strArray)
+                foreach (string grade in gradearr)
                 {
                     if (num == 0)
                     {
-                        str5 = str5 + "grade like '%" + str6.Replace("'", "''") + "%'";
+                        gradearrwhere = gradearrwhere + "grade like '%" + grade.Replace("'", "''") + "%'";
                     }
                     else
                     {
-                        str5 = str5 + " or grade like '%" + str6.Replace("'", "''") + "%'";
+                        gradearrwhere = gradearrwhere + " or grade like '%" + grade.Replace("'", "''") + "%'";
                     }
                     num++;
                 }
-                str4 = " where a000.SchoolCode in(select schoolcode from report_student where (" + str5 + ")  group by schoolcode)";
+                studenttablewhere = " where a000.SchoolCode in(select schoolcode from report_student where (" + gradearrwhere + ")  group by schoolcode)";
             }
-            string str7 = " order by CountyName asc,CommunityName asc";
-            strWhere = strWhere + str7;
-            string selectSql = "   select   '" + startdate + "' as 'daytime',a000.SchoolCode,a000.CountyName,a000.CommunityName, a000.isDirectly, \r\n  dbo.report_community.CommunityName as CommunityNames,a000.SchoolName,a000.SchoolTypeName,a000.Contacts,a000.ContactsPhone,\r\n  a000.organizationcode,a003.OkCode,a003.CreateDate,isnull(a000.isInternational,'0')isInternational,CASE ISNULL(a003.OkCode,0) when 0 THEN '未报'  ELSE  \r\n   CASE   WHEN datediff(SECOND,a003.CreateDate,'@datetime " + str3 + "')>=0 THEN '已报' ELSE '未及时报告' END  END   as  ReportStatus \r\n  from  report_school  a000   inner join report_community \r\n on report_community.CommunityCode=a000.CommunityName\r\n left join  (\r\n select max(OkCode)OkCode,SchoolCode,Min(CreateDate)CreateDate from(\r\nselect  OkCode,SchoolCode,CreateDate from (select   \r\n COUNT(NoAbsenceId) as OkCode,SchoolCode,min(CreateDate) as CreateDate from  report_noabsence a001   where TianBiaoDate='@datetime'   \r\n and WuRenLeiXing='无人缺课'  group by SchoolCode\r\n union all \r\n select   COUNT(AbsenceCode) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_student_absence \r\n  where AbsenceDate='@datetime'    group by SchoolCode\r\n union all \r\n select    COUNT(SuspensionId) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_suspension \r\n  where SuspnDate='@datetime'  and IsClasses='停课'  group by SchoolCode\r\n  union all \r\n select    COUNT(EmergencyId)  as OkCode ,SchoolCode,min(CreateDate) as CreateDate  from  report_emergency  \r\n where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='@datetime'  group by SchoolCode) a002  \r\n)s001 group by SchoolCode\r\n) a003  on  a003.SchoolCode=a000.SchoolCode " + str4;
+            string order = " order by CountyName asc,CommunityName asc";
+            strWhere = strWhere + order;
+            string selectSql = "   select   '" + startdate + "' as 'daytime',a000.SchoolCode,a000.CountyName,a000.CommunityName, a000.isDirectly, \r\n  dbo.report_community.CommunityName as CommunityNames,a000.SchoolName,a000.SchoolTypeName,a000.Contacts,a000.ContactsPhone,\r\n  a000.organizationcode,a003.OkCode,a003.CreateDate,isnull(a000.isInternational,'0')isInternational,CASE ISNULL(a003.OkCode,0) when 0 THEN '未报'  ELSE  \r\n   CASE   WHEN datediff(SECOND,a003.CreateDate,'@datetime " + dtime + "')>=0 THEN '已报' ELSE '未及时报告' END  END   as  ReportStatus \r\n  from  report_school  a000   inner join report_community \r\n on report_community.CommunityCode=a000.CommunityName\r\n left join  (\r\n select max(OkCode)OkCode,SchoolCode,Min(CreateDate)CreateDate from(\r\nselect  OkCode,SchoolCode,CreateDate from (select   \r\n COUNT(NoAbsenceId) as OkCode,SchoolCode,min(CreateDate) as CreateDate from  report_noabsence a001   where TianBiaoDate='@datetime'   \r\n and WuRenLeiXing='无人缺课'  group by SchoolCode\r\n union all \r\n select   COUNT(AbsenceCode) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_student_absence \r\n  where AbsenceDate='@datetime'    group by SchoolCode\r\n union all \r\n select    COUNT(SuspensionId) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_suspension \r\n  where SuspnDate='@datetime'  and IsClasses='停课'  group by SchoolCode\r\n  union all \r\n select    COUNT(EmergencyId)  as OkCode ,SchoolCode,min(CreateDate) as CreateDate  from  report_emergency  \r\n where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='@datetime'  group by SchoolCode) a002  \r\n)s001 group by SchoolCode\r\n) a003  on  a003.SchoolCode=a000.SchoolCode " + studenttablewhere;
             if (wurenleixing == "0")
             {
-                selectSql = "   select   '" + startdate + "' as 'daytime',a000.SchoolCode,a000.CountyName,a000.CommunityName,a000.isDirectly, \r\n  dbo.report_community.CommunityName as CommunityNames,a000.SchoolName,a000.SchoolTypeName,a000.Contacts,a000.ContactsPhone,\r\n  a000.organizationcode,a003.OkCode,a003.CreateDate,isnull(a000.isInternational,'0')isInternational, CASE ISNULL(a003.OkCode,0) when 0 THEN '未报'  ELSE  \r\n   CASE   WHEN datediff(SECOND,a003.CreateDate,'@datetime " + str3 + "')>=0 THEN '已报' ELSE '未及时报告' END  END   as  ReportStatus \r\n  from  report_school  a000   inner join report_community \r\n on report_community.CommunityCode=a000.CommunityName\r\n left join  (select  OkCode,SchoolCode,CreateDate from (select   \r\n COUNT(NoAbsenceId) as OkCode,SchoolCode,min(CreateDate) as CreateDate from  report_noabsence a001   where TianBiaoDate='@datetime'   \r\n and WuRenLeiXing='无人缺勤'  group by SchoolCode\r\n union all \r\n select   COUNT(AbsenceCode) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_teacher_absence \r\n  where AbsenceDate='@datetime'    group by SchoolCode\r\n union all \r\n select    COUNT(SuspensionId) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_suspension \r\n  where SuspnDate='@datetime'   group by SchoolCode\r\n  union all \r\n select    COUNT(EmergencyId)  as OkCode ,SchoolCode,min(CreateDate) as CreateDate  from  report_emergency  \r\n where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='@datetime'  group by SchoolCode) a002  ) a003  on  a003.SchoolCode=a000.SchoolCode " + str4;
+                selectSql = "   select   '" + startdate + "' as 'daytime',a000.SchoolCode,a000.CountyName,a000.CommunityName,a000.isDirectly, \r\n  dbo.report_community.CommunityName as CommunityNames,a000.SchoolName,a000.SchoolTypeName,a000.Contacts,a000.ContactsPhone,\r\n  a000.organizationcode,a003.OkCode,a003.CreateDate,isnull(a000.isInternational,'0')isInternational, CASE ISNULL(a003.OkCode,0) when 0 THEN '未报'  ELSE  \r\n   CASE   WHEN datediff(SECOND,a003.CreateDate,'@datetime " + dtime + "')>=0 THEN '已报' ELSE '未及时报告' END  END   as  ReportStatus \r\n  from  report_school  a000   inner join report_community \r\n on report_community.CommunityCode=a000.CommunityName\r\n left join  (select  OkCode,SchoolCode,CreateDate from (select   \r\n COUNT(NoAbsenceId) as OkCode,SchoolCode,min(CreateDate) as CreateDate from  report_noabsence a001   where TianBiaoDate='@datetime'   \r\n and WuRenLeiXing='无人缺勤'  group by SchoolCode\r\n union all \r\n select   COUNT(AbsenceCode) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_teacher_absence \r\n  where AbsenceDate='@datetime'    group by SchoolCode\r\n union all \r\n select    COUNT(SuspensionId) as OkCode,SchoolCode,min(CreateDate) as CreateDate  from  report_suspension \r\n  where SuspnDate='@datetime'   group by SchoolCode\r\n  union all \r\n select    COUNT(EmergencyId)  as OkCode ,SchoolCode,min(CreateDate) as CreateDate  from  report_emergency  \r\n where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='@datetime'  group by SchoolCode) a002  ) a003  on  a003.SchoolCode=a000.SchoolCode " + studenttablewhere;
             }
             if (!string.IsNullOrEmpty(startdate))
             {
                 selectSql = StringHelper.ReplaceAll(selectSql, "@datetime", startdate);
             }
             MDataTable table = new MDataTable();
-            using (MAction action2 = new MAction(selectSql, conn))
+            using (MAction action = new MAction(selectSql, conn))
             {
                 this.cache.Clear();
 
-                table = action2.Select(pageIndex, pageSize, strWhere, out recordCount);
+                table = action.Select(pageIndex, pageSize, strWhere, out recordCount);
 
                 if (pageSize > 0)
                 {
