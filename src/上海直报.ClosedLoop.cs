@@ -92,7 +92,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 string result = string.Empty;
                                 try
                                 {
-                                    result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
+                                    result = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param1);
 
                                     rt = JsonConvert.DeserializeObject<Root>(result);                                  
                                     action.Set("batchId", rt.batchId);
@@ -213,7 +213,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                 string result = string.Empty;
                                 try
                                 {
-                                    result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
+                                    result = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param1);
 
                                     rt = JsonConvert.DeserializeObject<Root>(result);                                   
                                     action.Set("batchId", rt.batchId);
@@ -291,7 +291,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                     {
                         string str = System.Web.HttpUtility.UrlEncode("短信即将在2分钟后发送", Encoding.Default);
                         string param1 = string.Format("username={0}&password={1}&destAddr={2}&content={3}&reqReport=true", SmsUsername, SmsPassword, phone, str);
-                        string result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
+                        string result = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param1);
                     }
 
                     //发送时间
@@ -335,7 +335,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
                                     string result = string.Empty;
                                     try
                                     {
-                                        result = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param1);
+                                        result = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param1);
                                         rt = JsonConvert.DeserializeObject<Root>(result);                                        
                                         action.Set("batchId", rt.batchId);
                                         action.Set("code", rt.code);
@@ -370,7 +370,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
 
                             if (sent)
                             {
-                                HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                                HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
                             }
 
                             action.ResetTable("report_timingsend");
@@ -408,7 +408,7 @@ group by c.CountyName,c.CityName,c.CommunityName,c.SchoolCode,SchoolName,Contact
         /// <param name="Url">URL</param>
         /// <param name="postDataStr">URL参数</param>
         /// <returns></returns>
-        public static string HttpGet2(string Url, string postDataStr)
+        public static string HttpGet(string Url, string postDataStr)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url + (postDataStr == "" ? "" : "?") + postDataStr);
             request.Method = "GET";

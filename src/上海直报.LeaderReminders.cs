@@ -189,7 +189,7 @@ namespace CompanyServer
                                 string restr = string.Empty;
                                 try
                                 {
-                                    restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
+                                    restr = HttpGet(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                     rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                     maction.Set("batchId", rootobj.batchId);
                                     maction.Set("code", rootobj.code);
@@ -392,7 +392,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         string restr = string.Empty;
                                         try
                                         {
-                                            restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
+                                            restr = HttpGet(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                             rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                             maction.Set("batchId", rootobj.batchId);
                                             maction.Set("code", rootobj.code);
@@ -489,7 +489,7 @@ where  CONVERT(varchar(10), report_emergency.CreateDate, 20)='" + currdate + @"'
                                         string restr = string.Empty;
                                         try
                                         {
-                                            restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
+                                            restr = HttpGet(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                             rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                             maction.Set("batchId", rootobj.batchId);
                                             maction.Set("code", rootobj.code);
@@ -702,7 +702,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 string restr = string.Empty;
                                 try
                                 {
-                                    restr = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", getpara);
+                                    restr = HttpGet(SmsGateway + "/api/http/SendSmsMessage", getpara);
                                     rootobj = JsonConvert.DeserializeObject<Root>(restr);
                                     maction.Set("batchId", rootobj.batchId);
                                     maction.Set("code", rootobj.code);

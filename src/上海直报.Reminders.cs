@@ -178,7 +178,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);
@@ -377,7 +377,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);
@@ -580,7 +580,7 @@ namespace CompanyServer
                                 string jsonResult = string.Empty;
                                 try
                                 {
-                                    jsonResult = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", param);
+                                    jsonResult = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
                                     root = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(jsonResult);
                                     //插入消息模板中
                                     ma.Set("batchId", root.batchId);

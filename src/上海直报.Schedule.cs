@@ -25,96 +25,96 @@ namespace CompanyServer
     {
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            string a = HttpGet2(FeverInfo + "/edu_health/api/GetfeverInfo.jsp", "");
-            GXResult GXfeverInfo = JsonConvert.DeserializeObject<GXResult>(a);
+            string feverJson = HttpGet(FeverInfo + "/edu_health/api/GetfeverInfo.jsp", "");
+            GXResult GXfeverInfo = JsonConvert.DeserializeObject<GXResult>(feverJson);
             string GXfeverInfo2 = DeAES(GXfeverInfo.items.ToString(), "AES_KEY_16_CHARS");
             DoAtuoLoopTSent(con);
             ServerClass.SendMessage(con);
             if ((System.DateTime.Now.Minute == 0 || System.DateTime.Now.Minute == 5 || System.DateTime.Now.Minute == 15 || System.DateTime.Now.Minute == 30 || System.DateTime.Now.Minute == 45))
             {
-                string time1 = string.Empty;
-                string time2 = string.Empty;
-                string time3 = string.Empty;
-                string time4 = string.Empty;
-                string phone = string.Empty;
-                string message = string.Empty;
-                string time5 = string.Empty;
-                string message1 = string.Empty;
-                string message2 = string.Empty;
-                string phone_cc = string.Empty;
-                string time6 = string.Empty;
-                string time5m = string.Empty;
-                string time6m = string.Empty;
-                string message5 = string.Empty;
-                string message6 = string.Empty;
-                string message5m = string.Empty;
-                string message6m = string.Empty;
-                int isspressm = 0;
+                string cbtime = string.Empty;
+                string cbtimex = string.Empty;
+                string cbmb = string.Empty;
+                string cbmbx = string.Empty;
+                string schooltypenamex = string.Empty;
+                string checkmessage = string.Empty;
+                string kbtime = string.Empty;
+                string miaomessage = string.Empty;
+                string jiumessage = string.Empty;
+                string curphone = string.Empty;
+                string kbtimex = string.Empty;
+                string cbtime10 = string.Empty;
+                string cbtimex10 = string.Empty;
+                string kbmb = string.Empty;
+                string kbmbx = string.Empty;
+                string cbmb10 = string.Empty;
+                string cbmbx10 = string.Empty;
+                int ispressreport = 0;
                 using (MAction ma1 = new MAction("report_configure", con))
                 {
-                    MDataTable dt2 = ma1.Select() ?? new MDataTable();
-                    if (dt2.Rows.Count > 0)
+                    MDataTable dtConfigure = ma1.Select() ?? new MDataTable();
+                    if (dtConfigure.Rows.Count > 0)
                     {
-                        isspressm = dt2.Rows[0].Get<int>("ispressreport");
+                        ispressreport = dtConfigure.Rows[0].Get<int>("ispressreport");
                     }
                 }
                 using (MAction ma = new MAction("adf_datadic", con))
                 {
-                    MDataTable dt = ma.Select("diccode = 'mrsprphone' ") ?? new MDataTable();
-                    phone = dt.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt8 = ma.Select("diccode = 'cbtime' ") ?? new MDataTable();
-                    time1 = dt8.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt9 = ma.Select("diccode = 'cbtimex' ") ?? new MDataTable();
-                    time2 = dt9.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt10 = ma.Select("diccode = 'cbmb' ") ?? new MDataTable();
-                    time3 = dt10.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt11 = ma.Select("diccode = 'cbmbx' ") ?? new MDataTable();
-                    time4 = dt11.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt16 = ma.Select("diccode = 'cbtime10' ") ?? new MDataTable();
-                    time5m = dt16.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt17 = ma.Select("diccode = 'cbtimex10' ") ?? new MDataTable();
-                    time6m = dt17.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt18 = ma.Select("diccode = 'cbmb10' ") ?? new MDataTable();
-                    message5m = dt18.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt19 = ma.Select("diccode = 'cbmbx10' ") ?? new MDataTable();
-                    message6m = dt19.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtMrsprphone = ma.Select("diccode = 'mrsprphone' ") ?? new MDataTable();
+                    schooltypenamex = dtMrsprphone.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbtime = ma.Select("diccode = 'cbtime' ") ?? new MDataTable();
+                    cbtime = dtCbtime.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbtimex = ma.Select("diccode = 'cbtimex' ") ?? new MDataTable();
+                    cbtimex = dtCbtimex.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbmb = ma.Select("diccode = 'cbmb' ") ?? new MDataTable();
+                    cbmb = dtCbmb.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbmbx = ma.Select("diccode = 'cbmbx' ") ?? new MDataTable();
+                    cbmbx = dtCbmbx.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbtime10 = ma.Select("diccode = 'cbtime10' ") ?? new MDataTable();
+                    cbtime10 = dtCbtime10.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbtimex10 = ma.Select("diccode = 'cbtimex10' ") ?? new MDataTable();
+                    cbtimex10 = dtCbtimex10.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbmb10 = ma.Select("diccode = 'cbmb10' ") ?? new MDataTable();
+                    cbmb10 = dtCbmb10.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCbmbx10 = ma.Select("diccode = 'cbmbx10' ") ?? new MDataTable();
+                    cbmbx10 = dtCbmbx10.Rows[0].Get<string>("dicvalue", "");
                     string date2 = System.DateTime.Now.ToString("MM 月 dd 日");
-                    message5m = message5m.Replace("{date}", date2);
-                    message6m = message6m.Replace("{date}", date2);
-                    time5m = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time5m;
-                    time6m = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time6m;
-                    time3 = time3.Replace("{date}", date2);
-                    time4 = time4.Replace("{date}", date2);
-                    MDataTable dt4 = ma.Select("diccode = 'curphone' ") ?? new MDataTable();
-                    phone_cc = dt4.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt17qqq = ma.Select("diccode = 'schooltypenamex' ") ?? new MDataTable();
-                    phone = dt17qqq.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt17w = ma.Select("diccode = 'miaomessage' ") ?? new MDataTable();
-                    message1 = dt17w.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt17x = ma.Select("diccode = 'jiumessage' ") ?? new MDataTable();
-                    message2 = dt17x.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt17xc = ma.Select("diccode = 'checkmessage' ") ?? new MDataTable();
-                    message = dt17xc.Rows[0].Get<string>("dicvalue", "");
-                    time1 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time1;
-                    time2 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time2;
-                    MDataTable dt12 = ma.Select("diccode = 'kbtime' ") ?? new MDataTable();
-                    time5 = dt12.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt13 = ma.Select("diccode = 'kbtimex' ") ?? new MDataTable();
-                    time6 = dt13.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt14 = ma.Select("diccode = 'kbmb' ") ?? new MDataTable();
-                    message5 = dt14.Rows[0].Get<string>("dicvalue", "");
-                    MDataTable dt15 = ma.Select("diccode = 'kbmbx' ") ?? new MDataTable();
-                    message6 = dt15.Rows[0].Get<string>("dicvalue", "");
-                    message5 = message5.Replace("{date}", date2);
-                    message6 = message6.Replace("{date}", date2);
-                    time5 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time5;
-                    time6 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + time6;
+                    cbmb10 = cbmb10.Replace("{date}", date2);
+                    cbmbx10 = cbmbx10.Replace("{date}", date2);
+                    cbtime10 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + cbtime10;
+                    cbtimex10 = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + cbtimex10;
+                    cbmb = cbmb.Replace("{date}", date2);
+                    cbmbx = cbmbx.Replace("{date}", date2);
+                    MDataTable dtCurphone = ma.Select("diccode = 'curphone' ") ?? new MDataTable();
+                    curphone = dtCurphone.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtSchooltypenamex = ma.Select("diccode = 'schooltypenamex' ") ?? new MDataTable();
+                    schooltypenamex = dtSchooltypenamex.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtMiaomessage = ma.Select("diccode = 'miaomessage' ") ?? new MDataTable();
+                    miaomessage = dtMiaomessage.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtJiumessage = ma.Select("diccode = 'jiumessage' ") ?? new MDataTable();
+                    jiumessage = dtJiumessage.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtCheckmessage = ma.Select("diccode = 'checkmessage' ") ?? new MDataTable();
+                    checkmessage = dtCheckmessage.Rows[0].Get<string>("dicvalue", "");
+                    cbtime = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + cbtime;
+                    cbtimex = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + cbtimex;
+                    MDataTable dtKbtime = ma.Select("diccode = 'kbtime' ") ?? new MDataTable();
+                    kbtime = dtKbtime.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtKbtimex = ma.Select("diccode = 'kbtimex' ") ?? new MDataTable();
+                    kbtimex = dtKbtimex.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtKbmb = ma.Select("diccode = 'kbmb' ") ?? new MDataTable();
+                    kbmb = dtKbmb.Rows[0].Get<string>("dicvalue", "");
+                    MDataTable dtKbmbx = ma.Select("diccode = 'kbmbx' ") ?? new MDataTable();
+                    kbmbx = dtKbmbx.Rows[0].Get<string>("dicvalue", "");
+                    kbmb = kbmb.Replace("{date}", date2);
+                    kbmbx = kbmbx.Replace("{date}", date2);
+                    kbtime = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + kbtime;
+                    kbtimex = System.DateTime.Now.ToString("yyyy-MM-dd") + " " + kbtimex;
 
                 }
                 using (MAction ma1 = new MAction("report_teaching_calendar", con))
                 {
-                    MDataTable dtccc = ma1.Select("IsClasses = '开课' and teachingdate='" + System.DateTime.Now.ToString("yyyy-MM-dd") + "' ") ?? new MDataTable();
-                    if (dtccc.Rows.Count > 0)
+                    MDataTable dtSchoolDay = ma1.Select("IsClasses = '开课' and teachingdate='" + System.DateTime.Now.ToString("yyyy-MM-dd") + "' ") ?? new MDataTable();
+                    if (dtSchoolDay.Rows.Count > 0)
                     {
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                         {
@@ -123,10 +123,10 @@ namespace CompanyServer
                                 MDataTable dt = GetDayList(con, 0) ?? new MDataTable();
                                 int ii = 1;
                                 string MSG = string.Empty;
-                                int qq = dt.Rows.Count;
+                                int rowcount = dt.Rows.Count;
                                 foreach (MDataRow dr in dt.Rows)
                                 {
-                                    if (qq == ii)
+                                    if (rowcount == ii)
                                     {
                                         break;
                                     }
@@ -134,13 +134,13 @@ namespace CompanyServer
                                     ii += 1;
                                 }
                                 string MSG2 = string.Empty;
-                                MSG2 += dt.Rows[qq - 1].Get<string>("message", "");
+                                MSG2 += dt.Rows[rowcount - 1].Get<string>("message", "");
                                 MSG += "\n" + MSG2;
                                 DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "10" + '：' + "00短信报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "10：00短信报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:01:00"))
@@ -150,10 +150,10 @@ namespace CompanyServer
                                 MDataTable dt = GetDayList(con, 0) ?? new MDataTable();
                                 int ii = 1;
                                 string MSG = string.Empty;
-                                int qq = dt.Rows.Count;
+                                int rowcount = dt.Rows.Count;
                                 foreach (MDataRow dr in dt.Rows)
                                 {
-                                    if (qq == ii)
+                                    if (rowcount == ii)
                                     {
                                         break;
                                     }
@@ -161,13 +161,13 @@ namespace CompanyServer
                                     ii += 1;
                                 }
                                 string MSG2 = string.Empty;
-                                MSG2 = dt.Rows[qq - 1].Get<string>("message", "");
+                                MSG2 = dt.Rows[rowcount - 1].Get<string>("message", "");
                                 MSG += "\n" + MSG2;
                                 DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "15" + '：' + "00短信报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "15：00短信报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:31:00"))
@@ -177,10 +177,10 @@ namespace CompanyServer
                                 MDataTable dt = GetDayList(con, 5) ?? new MDataTable();
                                 int ii = 1;
                                 string MSG = string.Empty;
-                                int qq = dt.Rows.Count;
+                                int rowcount = dt.Rows.Count;
                                 foreach (MDataRow dr in dt.Rows)
                                 {
-                                    if ((qq - 1) == ii)
+                                    if ((rowcount - 1) == ii)
                                     {
                                         break;
                                     }
@@ -188,13 +188,13 @@ namespace CompanyServer
                                     ii += 1;
                                 }
                                 string MSG2 = string.Empty;
-                                MSG2 = dt.Rows[qq - 2].Get<string>("message", "") + dt.Rows[qq - 1].Get<string>("message", "");
+                                MSG2 = dt.Rows[rowcount - 2].Get<string>("message", "") + dt.Rows[rowcount - 1].Get<string>("message", "");
                                 MSG += "\n" + MSG2;
                                 DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30短信报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30短信报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:14:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:16:00"))
@@ -205,7 +205,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "09" + '：' + "15上报统计报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "09：15上报统计报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:31:00"))
@@ -217,7 +217,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "09" + '：' + "30未上报统计+明细报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "09：30未上报统计+明细报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
@@ -229,7 +229,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "10" + '：' + "00上报统计+明细报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "10：00上报统计+明细报错：" + ex.ToString());
                             }
                         }
 
@@ -243,7 +243,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "14" + '：' + "15打卡统计报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "14：15打卡统计报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:31:00"))
@@ -255,7 +255,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "14" + '：' + "30打卡统计+明细报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "14：30打卡统计+明细报错：" + ex.ToString());
                             }
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:01:00"))
@@ -268,7 +268,7 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "15" + '：' + "00打卡统计+明细+上报明细报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "15：00打卡统计+明细+上报明细报错：" + ex.ToString());
                             }
                         }
 
@@ -281,40 +281,40 @@ namespace CompanyServer
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30打卡明细+上报明细报错：" + ex.ToString());
+                                LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30打卡明细+上报明细报错：" + ex.ToString());
                             }
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time1))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(cbtime))
                         {
-                            DoCLetterAllSent(con, time3, phone);
+                            DoCLetterAllSent(con, cbmb, schooltypenamex);
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time2))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(cbtimex))
                         {
-                            DoCLetterAllLeaderSent(con, time4, phone);
+                            DoCLetterAllLeaderSent(con, cbmbx, schooltypenamex);
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time5m))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(cbtime10))
                         {
-                            DoCLetterAllSent2(con, message5m, phone);
+                            DoCLetterAllSent2(con, cbmb10, schooltypenamex);
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time6m))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(cbtimex10))
                         {
-                            DoCLetterAllLeaderSent2(con, message6m, phone);
+                            DoCLetterAllLeaderSent2(con, cbmbx10, schooltypenamex);
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time5))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(kbtime))
                         {
-                            DoCLetterAllSentK(con, message5, phone);
+                            DoCLetterAllSentK(con, kbmb, schooltypenamex);
                         }
-                        if (System.DateTime.Now > System.Convert.ToDateTime(time6))
+                        if (System.DateTime.Now > System.Convert.ToDateTime(kbtimex))
                         {
-                            DoCLetterAllLeaderSentK(con, message6, phone);
+                            DoCLetterAllLeaderSentK(con, kbmbx, schooltypenamex);
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                         {
-                            DoClosedLoopTSent(con, message2);
+                            DoClosedLoopTSent(con, jiumessage);
                         }
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:01:00"))
                         {
-                            DoClosedLoopLSent(con, message);
+                            DoClosedLoopLSent(con, checkmessage);
                         }
 
                         if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:31:00"))
@@ -342,10 +342,10 @@ namespace CompanyServer
                         }
                     }
 
-                    MDataTable dtccc2 = ma1.Select("IsClasses = '休假' and teachingdate='" + System.DateTime.Now.ToString("yyyy-MM-dd") + "' ") ?? new MDataTable();
-                    if (dtccc2.Rows.Count > 0)
+                    MDataTable dtHoliday = ma1.Select("IsClasses = '休假' and teachingdate='" + System.DateTime.Now.ToString("yyyy-MM-dd") + "' ") ?? new MDataTable();
+                    if (dtHoliday.Rows.Count > 0)
                     {
-                        if (isspressm == 1)
+                        if (ispressreport == 1)
                         {
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                             {
@@ -354,10 +354,10 @@ namespace CompanyServer
                                     MDataTable dt = GetDayList(con, 0) ?? new MDataTable();
                                     int ii = 1;
                                     string MSG = string.Empty;
-                                    int qq = dt.Rows.Count;
+                                    int rowcount = dt.Rows.Count;
                                     foreach (MDataRow dr in dt.Rows)
                                     {
-                                        if (qq == ii)
+                                        if (rowcount == ii)
                                         {
                                             break;
                                         }
@@ -365,14 +365,14 @@ namespace CompanyServer
                                         ii += 1;
                                     }
                                     string MSG2 = string.Empty;
-                                    MSG2 += dt.Rows[qq - 1].Get<string>("message", "");
+                                    MSG2 += dt.Rows[rowcount - 1].Get<string>("message", "");
                                     MSG += "\n" + MSG2;
                                     DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                 }
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "10" + '：' + "00短信报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "10：00短信报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:01:00"))
@@ -382,10 +382,10 @@ namespace CompanyServer
                                     MDataTable dt = GetDayList(con, 0) ?? new MDataTable();
                                     int ii = 1;
                                     string MSG = string.Empty;
-                                    int qq = dt.Rows.Count;
+                                    int rowcount = dt.Rows.Count;
                                     foreach (MDataRow dr in dt.Rows)
                                     {
-                                        if (qq == ii)
+                                        if (rowcount == ii)
                                         {
                                             break;
                                         }
@@ -393,14 +393,14 @@ namespace CompanyServer
                                         ii += 1;
                                     }
                                     string MSG2 = string.Empty;
-                                    MSG2 = dt.Rows[qq - 1].Get<string>("message", "");
+                                    MSG2 = dt.Rows[rowcount - 1].Get<string>("message", "");
                                     MSG += "\n" + MSG2;
                                     DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                 }
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "15" + '：' + "00短信报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "15：00短信报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:31:00"))
@@ -410,10 +410,10 @@ namespace CompanyServer
                                     MDataTable dt = GetDayList(con, 5) ?? new MDataTable();
                                     int ii = 1;
                                     string MSG = string.Empty;
-                                    int qq = dt.Rows.Count;
+                                    int rowcount = dt.Rows.Count;
                                     foreach (MDataRow dr in dt.Rows)
                                     {
-                                        if ((qq - 1) == ii)
+                                        if ((rowcount - 1) == ii)
                                         {
                                             break;
                                         }
@@ -421,14 +421,14 @@ namespace CompanyServer
                                         ii += 1;
                                     }
                                     string MSG2 = string.Empty;
-                                    MSG2 = dt.Rows[qq - 2].Get<string>("message", "") + dt.Rows[qq - 1].Get<string>("message", "");
+                                    MSG2 = dt.Rows[rowcount - 2].Get<string>("message", "") + dt.Rows[rowcount - 1].Get<string>("message", "");
                                     MSG += "\n" + MSG2;
                                     DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                 }
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30短信报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30短信报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:14:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:16:00"))
@@ -440,7 +440,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "09" + '：' + "15上报统计报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "09：15上报统计报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:31:00"))
@@ -453,7 +453,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "09" + '：' + "30未上报统计+明细报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "09：30未上报统计+明细报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
@@ -466,7 +466,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "10" + '：' + "00上报统计+明细报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "10：00上报统计+明细报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:14:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:16:00"))
@@ -478,7 +478,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "14" + '：' + "15打卡统计报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "14：15打卡统计报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:31:00"))
@@ -491,7 +491,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "14" + '：' + "30打卡统计+明细报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "14：30打卡统计+明细报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 14:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:01:00"))
@@ -505,7 +505,7 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "15" + '：' + "00打卡统计+明细+上报明细报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "15：00打卡统计+明细+上报明细报错：" + ex.ToString());
                                 }
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:31:00"))
@@ -518,40 +518,40 @@ namespace CompanyServer
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30打卡明细+上报明细报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30打卡明细+上报明细报错：" + ex.ToString());
                                 }
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time1))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtime))
                             {
-                                DoCLetterAllSent(con, time3, phone);
+                                DoCLetterAllSent(con, cbmb, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time2))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtimex))
                             {
-                                DoCLetterAllLeaderSent(con, time4, phone);
+                                DoCLetterAllLeaderSent(con, cbmbx, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time5m))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtime10))
                             {
-                                DoCLetterAllSent2(con, message5m, phone);
+                                DoCLetterAllSent2(con, cbmb10, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time6m))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtimex10))
                             {
-                                DoCLetterAllLeaderSent2(con, message6m, phone);
+                                DoCLetterAllLeaderSent2(con, cbmbx10, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time5))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(kbtime))
                             {
-                                DoCLetterAllSentK(con, message5, phone);
+                                DoCLetterAllSentK(con, kbmb, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time6))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(kbtimex))
                             {
-                                DoCLetterAllLeaderSentK(con, message6, phone);
+                                DoCLetterAllLeaderSentK(con, kbmbx, schooltypenamex);
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                             {
-                                DoClosedLoopTSent(con, message2);
+                                DoClosedLoopTSent(con, jiumessage);
                             }
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:01:00"))
                             {
-                                DoClosedLoopLSent(con, message);
+                                DoClosedLoopLSent(con, checkmessage);
                             }
 
                             if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:31:00"))
@@ -578,7 +578,7 @@ namespace CompanyServer
                                 }
                             }
                         }
-                        else if (isspressm == 2)
+                        else if (ispressreport == 2)
                         {
                             if (System.DateTime.Now.DayOfWeek >= DayOfWeek.Monday && System.DateTime.Now.DayOfWeek <= DayOfWeek.Friday)
                             {
@@ -589,10 +589,10 @@ namespace CompanyServer
                                         MDataTable dt = GetDayList(con, 7) ?? new MDataTable();
                                         int ii = 1;
                                         string MSG = string.Empty;
-                                        int qq = dt.Rows.Count;
+                                        int rowcount = dt.Rows.Count;
                                         foreach (MDataRow dr in dt.Rows)
                                         {
-                                            if ((qq - 1) == ii)
+                                            if ((rowcount - 1) == ii)
                                             {
                                                 break;
                                             }
@@ -600,26 +600,26 @@ namespace CompanyServer
                                             ii += 1;
                                         }
                                         string MSG2 = string.Empty;
-                                        MSG2 = dt.Rows[qq - 2].Get<string>("message", "") + dt.Rows[qq - 1].Get<string>("message", "");
+                                        MSG2 = dt.Rows[rowcount - 2].Get<string>("message", "") + dt.Rows[rowcount - 1].Get<string>("message", "");
                                         MSG += "\n" + MSG2;
                                         DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30短信报错：" + ex.ToString());
+                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30短信报错：" + ex.ToString());
                                     }
                                 }
-                                if (System.DateTime.Now > System.Convert.ToDateTime(time1))
+                                if (System.DateTime.Now > System.Convert.ToDateTime(cbtime))
                                 {
-                                    DoCLetterAllSent(con, time3, phone);
+                                    DoCLetterAllSent(con, cbmb, schooltypenamex);
                                 }
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                                 {
-                                    DoClosedLoopTSent(con, message2);
+                                    DoClosedLoopTSent(con, jiumessage);
                                 }
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:01:00"))
                                 {
-                                    DoClosedLoopLSent(con, message);
+                                    DoClosedLoopLSent(con, checkmessage);
                                 }
 
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:31:00"))
@@ -631,7 +631,7 @@ namespace CompanyServer
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "12" + '：' + "30上报统计报错：" + ex.ToString());
+                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "12：30上报统计报错：" + ex.ToString());
                                     }
                                 }
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:31:00"))
@@ -644,7 +644,7 @@ namespace CompanyServer
                                     catch (Exception ex)
                                     {
 
-                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30打卡明细+上报明细报错：" + ex.ToString());
+                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30打卡明细+上报明细报错：" + ex.ToString());
                                     }
                                 }
                             }
@@ -658,10 +658,10 @@ namespace CompanyServer
                                         MDataTable dt = GetDayList(con, 7) ?? new MDataTable();
                                         int ii = 1;
                                         string MSG = string.Empty;
-                                        int qq = dt.Rows.Count;
+                                        int rowcount = dt.Rows.Count;
                                         foreach (MDataRow dr in dt.Rows)
                                         {
-                                            if ((qq - 1) == ii)
+                                            if ((rowcount - 1) == ii)
                                             {
                                                 break;
                                             }
@@ -669,22 +669,22 @@ namespace CompanyServer
                                             ii += 1;
                                         }
                                         string MSG2 = string.Empty;
-                                        MSG2 = dt.Rows[qq - 2].Get<string>("message", "") + dt.Rows[qq - 1].Get<string>("message", "");
+                                        MSG2 = dt.Rows[rowcount - 2].Get<string>("message", "") + dt.Rows[rowcount - 1].Get<string>("message", "");
                                         MSG += "\n" + MSG2;
                                         DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                     }
                                     catch (Exception ex)
                                     {
-                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30短信报错：" + ex.ToString());
+                                        LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30短信报错：" + ex.ToString());
                                     }
                                 }
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 09:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 10:01:00"))
                                 {
-                                    DoClosedLoopTSent(con, message2);
+                                    DoClosedLoopTSent(con, jiumessage);
                                 }
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 15:59:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 16:01:00"))
                                 {
-                                    DoClosedLoopLSent(con, message);
+                                    DoClosedLoopLSent(con, checkmessage);
                                 }
 
                                 if (System.DateTime.Now > System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:29:59") && System.DateTime.Now < System.Convert.ToDateTime(System.DateTime.Now.ToString("yyyy-MM-dd") + " 12:31:00"))
@@ -711,15 +711,15 @@ namespace CompanyServer
                                 }
                             }
                         }
-                        else if (isspressm == 3)
+                        else if (ispressreport == 3)
                         {
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time1))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtime))
                             {
-                                DoCLetterAllSent(con, time3, phone);
+                                DoCLetterAllSent(con, cbmb, schooltypenamex);
                             }
-                            if (System.DateTime.Now > System.Convert.ToDateTime(time5m))
+                            if (System.DateTime.Now > System.Convert.ToDateTime(cbtime10))
                             {
-                                DoCLetterAllSent2(con, message5m, phone);
+                                DoCLetterAllSent2(con, cbmb10, schooltypenamex);
                             }
                         }
                         else
@@ -731,10 +731,10 @@ namespace CompanyServer
                                     MDataTable dt = GetDayList(con, 7) ?? new MDataTable();
                                     int ii = 1;
                                     string MSG = string.Empty;
-                                    int qq = dt.Rows.Count;
+                                    int rowcount = dt.Rows.Count;
                                     foreach (MDataRow dr in dt.Rows)
                                     {
-                                        if ((qq - 1) == ii)
+                                        if ((rowcount - 1) == ii)
                                         {
                                             break;
                                         }
@@ -742,21 +742,21 @@ namespace CompanyServer
                                         ii += 1;
                                     }
                                     string MSG2 = string.Empty;
-                                    MSG2 = dt.Rows[qq - 2].Get<string>("message", "") + dt.Rows[qq - 1].Get<string>("message", "");
+                                    MSG2 = dt.Rows[rowcount - 2].Get<string>("message", "") + dt.Rows[rowcount - 1].Get<string>("message", "");
                                     MSG += "\n" + MSG2;
                                     DoSentAllDayReport(con, "13900000000", MSG, "因病数据报送群");
                                 }
                                 catch (Exception ex)
                                 {
 
-                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16" + '：' + "30短信报错：" + ex.ToString());
+                                    LogHelper.WriteLog(System.DateTime.Now.ToString() + "16：30短信报错：" + ex.ToString());
                                 }
                             }
                         }
                     }
                 }
                 seleseedling();
-                DoQLetterAllSent(con, phone_cc, message1);
+                DoQLetterAllSent(con, curphone, miaomessage);
             }
         }
     }

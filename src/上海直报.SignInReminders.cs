@@ -162,7 +162,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                 string backs = string.Empty;
                                 try
                                 {
-                                    backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
+                                    backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                     back001 = JsonConvert.DeserializeObject<Root>(backs);
                                     Action.Set("batchId", back001.batchId);
                                     Action.Set("code", back001.code);
@@ -329,7 +329,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         string backs = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
+                                            backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                             back001 = JsonConvert.DeserializeObject<Root>(backs);
                                             Action.Set("batchId", back001.batchId);
                                             Action.Set("code", back001.code);
@@ -423,7 +423,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                         string backs = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
+                                            backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                             back001 = JsonConvert.DeserializeObject<Root>(backs);
                                             Action.Set("batchId", back001.batchId);
                                             Action.Set("code", back001.code);
@@ -607,7 +607,7 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             string backs = string.Empty;
                             try
                             {
-                                backs = HttpGet2(SmsGateway + "/api/http/SendSmsMessage", addStringx);
+                                backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
                                 back001 = JsonConvert.DeserializeObject<Root>(backs);
                                 Action.Set("batchId", back001.batchId);
                                 Action.Set("code", back001.code);

@@ -22,7 +22,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(Services.Folder, "fever.json"), records);
             try
             {
-                JObject answer = JObject.Parse(上海直报.HttpGet2(App.Setting("FeverInfo") + "/edu_health/api/GetfeverInfo.jsp", ""));
+                JObject answer = JObject.Parse(上海直报.HttpGet(App.Setting("FeverInfo") + "/edu_health/api/GetfeverInfo.jsp", ""));
                 Assert.Equal(records, 上海直报.DeAES((string)answer["items"], "AES_KEY_16_CHARS"));
             }
             finally
