@@ -32,9 +32,7 @@ namespace CompanyServer
             WorkbookDesigner book = new WorkbookDesigner();
             string fileFullPath = HttpContext.Current.Server.MapPath("/DownLoad/" + fileName);//取得报表模板文件路径
             book.Open(fileFullPath);                                                   //打开报表模板文件
-            DataTable dtResult = new DataTable();                           //定向数据表
-            DataTable res = datatable.ToDataTable();
-            dtResult = res;                                              //定向数据表
+            DataTable dtResult = datatable.ToDataTable();                           //定向数据表
 
             Worksheet sheet = book.Workbook.Worksheets[0];               //目标sheet 
             dtResult.TableName = "DataTable";     //定向数据表名称
@@ -51,7 +49,7 @@ namespace CompanyServer
             HttpContext.Current.Response.Charset = "utf-8";                 //设置显示编码
             HttpContext.Current.Response.ContentType = "application/ms-excel";//设置输出文件类型为excel文件。 
             var path = outName + ".xls";
-            book.Save(string.Format(path), SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
+            book.Save(path, SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
             HttpContext.Current.Response.Flush();                           //输出缓冲字符流
             HttpContext.Current.Response.Close();                           //关闭输出流
             HttpContext.Current.ApplicationInstance.CompleteRequest();      //结束请求，返回调用方
@@ -87,8 +85,7 @@ namespace CompanyServer
             //如果datatable的行数大于0，导入
             if (Datatable.Rows.Count >= 0)
             {
-                DataTable dtResult = new DataTable();                           //定向数据表
-                dtResult = Datatable.ToDataTable();
+                DataTable dtResult = Datatable.ToDataTable();                           //定向数据表
               
 
                 dtResult.TableName = "DataTable";     //定向数据表名称
@@ -217,9 +214,7 @@ namespace CompanyServer
             //明细报表绘制
             if (Detail.Rows.Count >= 0)
             {
-                DataTable dtDetail = new DataTable();                           //定向数据表
-                DataTable ress = Detail.ToDataTable();
-                dtDetail = ress;                                              //定向数据表
+                DataTable dtDetail = Detail.ToDataTable();                           //定向数据表
 
                 dtDetail.TableName = "DataTable";     //定向数据表名称
                 Worksheet sheet = book.Workbook.Worksheets[1];                   //目标sheet 
@@ -244,7 +239,7 @@ namespace CompanyServer
             {
                 path = HttpUtility.UrlEncode(outName, System.Text.Encoding.UTF8) + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".xls";
             }
-            book.Save(string.Format(path), SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
+            book.Save(path, SaveType.OpenInExcel, FileFormatType.Default, HttpContext.Current.Response);//保存文件
             HttpContext.Current.Response.Flush();                           //输出缓冲字符流
             HttpContext.Current.Response.Close();                           //关闭输出流
             HttpContext.Current.Response.End();
@@ -258,9 +253,7 @@ namespace CompanyServer
             //如果datatable的行数大于0，导入
             if (Datatable.Rows.Count >= 0)
             {
-                DataTable dtResult = new DataTable();                           //定向数据表
-                DataTable resTable = Datatable.ToDataTable();
-                dtResult = resTable;                                              //定向数据表
+                DataTable dtResult = Datatable.ToDataTable();                           //定向数据表
 
 
                 dtResult.TableName = "DataTable";     //定向数据表名称
@@ -403,9 +396,7 @@ namespace CompanyServer
             WorkbookDesigner book = new WorkbookDesigner();
             string fileFullPath = Application.StartupPath + "/DownLoad/" + fileName;//取得报表模板文件路径
             book.Open(fileFullPath);                                                   //打开报表模板文件
-            DataTable dtResult = new DataTable();                           //定向数据表
-            DataTable resTable = Datatable.ToDataTable();
-            dtResult = resTable;                                              //定向数据表
+            DataTable dtResult = Datatable.ToDataTable();                           //定向数据表
             dtResult.TableName = "DataTable";     //定向数据表名称
             Worksheet sheet = book.Workbook.Worksheets[0];               //目标sheet 
             book.SetDataSource(dtResult);                                //把定向数据表数据放入报表工作流中
@@ -436,9 +427,7 @@ namespace CompanyServer
             //如果datatable的行数大于0，导入
             if (Datatable.Rows.Count >= 0)
             {
-                DataTable dtResult = new DataTable();                           //定向数据表
-                DataTable resTable = Datatable.ToDataTable();
-                dtResult = resTable;                                              //定向数据表
+                DataTable dtResult = Datatable.ToDataTable();                           //定向数据表
 
 
                 dtResult.TableName = "DataTable";     //定向数据表名称
@@ -455,9 +444,7 @@ namespace CompanyServer
             //明细报表绘制
             if (Detail.Rows.Count >= 0)
             {
-                DataTable dtDetail = new DataTable();                           //定向数据表
-                DataTable ress = Detail.ToDataTable();
-                dtDetail = ress;                                              //定向数据表
+                DataTable dtDetail = Detail.ToDataTable();                           //定向数据表
 
                 dtDetail.TableName = "DataTable";     //定向数据表名称
                 Worksheet sheet = book.Workbook.Worksheets[1];                   //目标sheet 
