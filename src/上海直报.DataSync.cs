@@ -106,7 +106,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
             using (MAction action = new MAction(strsql, conn))
             {
                 cache.Clear();
-                dtSource = action.Select((int)pageIndex, (int)pageSize, where, out recordCount);
+                dtSource = action.Select(pageIndex, pageSize, where, out recordCount);
                 if (pageSize > 0)
                 {
                     pageCount = MathHelper.DivisionForMinInt(recordCount, pageSize);

@@ -697,7 +697,7 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             for (int j = 0; j < pitem.Length; j++)
                             {
 
-                                var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pitem[j].ToString() + "&content=" + messag + "&reqReport=true";
+                                var getpara = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pitem[j] + "&content=" + messag + "&reqReport=true";
                                 Root rootobj = new Root();
                                 string restr = string.Empty;
                                 try

@@ -100,28 +100,28 @@ namespace CompanyServer
                         }
                         ma.ResetTable("report_school");
                         MDataTable mdt = new MDataTable();
-                        string phontstr = string.Empty;
+                        string strcode = string.Empty;
                         if (string.IsNullOrEmpty(schoolcodearr))
                         {
-                            phontstr = "''";
+                            strcode = "''";
                         }
                         foreach (var item in schoolcodearr.Split(','))
                         {
-                            phontstr += "'" + item.Replace("'", "''") + "',";
+                            strcode += "'" + item.Replace("'", "''") + "',";
                         }
 
 
-                        if (!string.IsNullOrEmpty(phontstr))
+                        if (!string.IsNullOrEmpty(strcode))
                         {
-                            phontstr = phontstr.TrimEnd(',');
+                            strcode = strcode.TrimEnd(',');
                         }
-                        string strschool = " schoolcode in (" + phontstr + ")";
+                        string strschool = " schoolcode in (" + strcode + ")";
 
                         mdt = ma.Select(strschool) ?? mdt;
 
 
-                        string xxs = string.Empty;
-                        int intw = 0;
+                        string pnumber = string.Empty;
+                        int n = 0;
                         //先来个sms表插入数据
                         foreach (var item in mdt.Rows)
                         {
@@ -137,13 +137,13 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (++intw % 100 == 0)
+                                if (++n % 100 == 0)
                                 {
-                                    xxs += currentphone + "|";
+                                    pnumber += currentphone + "|";
                                 }
                                 else
                                 {
-                                    xxs += currentphone + ",";
+                                    pnumber += currentphone + ",";
                                 }
                             }
 
@@ -163,16 +163,16 @@ namespace CompanyServer
                         ma.Set("SchoolCodeArr", schoolcodearr);
                         ma.Set("lettertype", 0);
                         //2发送短信时间
-                        if (!string.IsNullOrEmpty(xxs))
+                        if (!string.IsNullOrEmpty(pnumber))
                         {
 
-                            xxs = xxs.TrimEnd(',', '|');
+                            pnumber = pnumber.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
 
-                            for (int i = 0; i < xxs.Split('|').Length; i++)
+                            for (int i = 0; i < pnumber.Split('|').Length; i++)
                             {
-                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pnumber.Split('|')[i] + "&content=" + message1 + "&reqReport=true";
 
                                 Root root = new Root();
                                 string jsonResult = string.Empty;
@@ -302,27 +302,27 @@ namespace CompanyServer
                         }
                         ma.ResetTable("report_school");
                         MDataTable mdt = new MDataTable();
-                        string phontstr = string.Empty;
+                        string strcode = string.Empty;
                         if (string.IsNullOrEmpty(schoolcodearr))
                         {
-                            phontstr = "''";
+                            strcode = "''";
                         }
                         foreach (var item in schoolcodearr.Split(','))
                         {
-                            phontstr += "'" + item.Replace("'", "''") + "',";
+                            strcode += "'" + item.Replace("'", "''") + "',";
                         }
 
-                        if (!string.IsNullOrEmpty(phontstr))
+                        if (!string.IsNullOrEmpty(strcode))
                         {
-                            phontstr = phontstr.TrimEnd(',');
+                            strcode = strcode.TrimEnd(',');
                         }
-                        string strschool = " schoolcode in (" + phontstr + ")";
+                        string strschool = " schoolcode in (" + strcode + ")";
 
                         mdt = ma.Select(strschool) ?? mdt;
 
 
-                        string xxs = string.Empty;
-                        int intw = 0;
+                        string pnumber = string.Empty;
+                        int n = 0;
                         //先来个sms表插入数据
                         foreach (var item in mdt.Rows)
                         {
@@ -338,13 +338,13 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (++intw % 100 == 0)
+                                if (++n % 100 == 0)
                                 {
-                                    xxs += currentphone + "|";
+                                    pnumber += currentphone + "|";
                                 }
                                 else
                                 {
-                                    xxs += currentphone + ",";
+                                    pnumber += currentphone + ",";
                                 }
                             }
 
@@ -364,15 +364,15 @@ namespace CompanyServer
                         ma.Set("SchoolCodeArr", schoolcodearr);
 
                         //2发送短信时间
-                        if (!string.IsNullOrEmpty(xxs))
+                        if (!string.IsNullOrEmpty(pnumber))
                         {
 
-                            xxs = xxs.TrimEnd(',', '|');
+                            pnumber = pnumber.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
-                            for (int i = 0; i < xxs.Split('|').Length; i++)
+                            for (int i = 0; i < pnumber.Split('|').Length; i++)
                             {
-                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pnumber.Split('|')[i] + "&content=" + message1 + "&reqReport=true";
                                 Root root = new Root();
                                 string jsonResult = string.Empty;
                                 try
@@ -503,27 +503,27 @@ namespace CompanyServer
                         }
                         ma.ResetTable("report_school");
                         MDataTable mdt = new MDataTable();
-                        string phontstr = string.Empty;
+                        string strcode = string.Empty;
                         if (string.IsNullOrEmpty(schoolcodearr))
                         {
-                            phontstr = "''";
+                            strcode = "''";
                         }
                         foreach (var item in schoolcodearr.Split(','))
                         {
-                            phontstr += "'" + item.Replace("'", "''") + "',";
+                            strcode += "'" + item.Replace("'", "''") + "',";
                         }
 
-                        if (!string.IsNullOrEmpty(phontstr))
+                        if (!string.IsNullOrEmpty(strcode))
                         {
-                            phontstr = phontstr.TrimEnd(',');
+                            strcode = strcode.TrimEnd(',');
                         }
-                        string strschool = " schoolcode in (" + phontstr + ")";
+                        string strschool = " schoolcode in (" + strcode + ")";
 
                         mdt = ma.Select(strschool) ?? mdt;
 
 
-                        string xxs = string.Empty;
-                        int intw = 0;
+                        string pnumber = string.Empty;
+                        int n = 0;
                         //先来个sms表插入数据
                         foreach (var item in mdt.Rows)
                         {
@@ -539,13 +539,13 @@ namespace CompanyServer
                             ma.Set("PhoneNumber", currentphone);
                             if (CheckPhoneIsAble(currentphone))
                             {
-                                if (++intw % 100 == 0)
+                                if (++n % 100 == 0)
                                 {
-                                    xxs += currentphone + "|";
+                                    pnumber += currentphone + "|";
                                 }
                                 else
                                 {
-                                    xxs += currentphone + ",";
+                                    pnumber += currentphone + ",";
                                 }
                             }
 
@@ -565,16 +565,16 @@ namespace CompanyServer
                         ma.Set("SchoolCodeArr", schoolcodearr);
                         ma.Set("lettertype", 0);
                         //2发送短信时间
-                        if (!string.IsNullOrEmpty(xxs))
+                        if (!string.IsNullOrEmpty(pnumber))
                         {
 
-                            xxs = xxs.TrimEnd(',', '|');
+                            pnumber = pnumber.TrimEnd(',', '|');
 
                             string message1 = System.Web.HttpUtility.UrlEncode(contactmessage, System.Text.Encoding.Default);
 
-                            for (int i = 0; i < xxs.Split('|').Length; i++)
+                            for (int i = 0; i < pnumber.Split('|').Length; i++)
                             {
-                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + xxs.Split('|')[i].ToString() + "&content=" + message1 + "&reqReport=true";
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + pnumber.Split('|')[i] + "&content=" + message1 + "&reqReport=true";
 
                                 Root root = new Root();
                                 string jsonResult = string.Empty;
