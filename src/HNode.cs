@@ -55,8 +55,8 @@ namespace CompanyServer
             {
                 // GetAssembly runs outside the try, so a null DllName makes its Trim call throw
                 // straight to the caller.
-                Assembly assembly1 = GetAssembly(DllName);
-                if (assembly1 == null)
+                Assembly assembly = GetAssembly(DllName);
+                if (assembly == null)
                 {
                     return null;
                 }
@@ -65,14 +65,14 @@ namespace CompanyServer
                 {
                     // Assembly.GetType returns null for an unknown name, so a mistyped ClassName
                     // ends here without a message of its own.
-                    Type type1 = assembly1.GetType(ClassName);
-                    if (type1 == null)
+                    Type type = assembly.GetType(ClassName);
+                    if (type == null)
                     {
                         return null;
                     }
 
                     //获取窗体==========
-                    Form f = CreateForm(type1);
+                    Form f = CreateForm(type);
                     if (f == null)
                     {
                         MessageBox.Show("未找到窗体[" + FormCation + "]的定义!");
@@ -111,7 +111,7 @@ namespace CompanyServer
             // Blank or Application keeps the entry assembly; otherwise .dll is appended when
             // missing, so Reports becomes Reports.dll in the startup folder, and a missing file
             // falls back to the entry assembly without notice.
-            Assembly assembly1 = Assembly.GetEntryAssembly();
+            Assembly assembly = Assembly.GetEntryAssembly();
             //获取DLL文件名称
             if (dll.Trim() != "" && dll.Trim() != "Application")
             {
@@ -125,12 +125,11 @@ namespace CompanyServer
                 {
                     // LoadFile needs an absolute path, which is why the startup folder is prefixed
                     // above.
-                    Assembly dllAssembly1 = Assembly.LoadFile(fullPath);
-                    return dllAssembly1;
+                    return Assembly.LoadFile(fullPath);
                 }
 
             }
-            return assembly1;
+            return assembly;
         }
 
         static Form CreateForm(Type type)

@@ -95,8 +95,8 @@ namespace CompanyServer
                         }
                         if (sendtype == 3)
                         {
-                            string strRpid = mdr.Get<string>("email", "").Trim();
-                            if (string.IsNullOrEmpty(strRpid))
+                            string email = mdr.Get<string>("email", "").Trim();
+                            if (string.IsNullOrEmpty(email))
                             {
                                 // An empty e-mail address skips the row without any log entry.
                                 continue;
@@ -282,8 +282,7 @@ namespace CompanyServer
             }
             catch (Exception e)
             {
-                string strErr = e.Message;
-                return strErr;
+                return e.Message;
             }
 
         }
@@ -513,7 +512,7 @@ namespace CompanyServer
         {
             // Replaces data.txt in the startup folder with the text in the system default code
             // page; returns false on any failure.
-            bool bgo = true;
+            bool success = true;
             try
             {
                 string strFile = System.Windows.Forms.Application.StartupPath + "\\data.txt";
@@ -526,14 +525,14 @@ namespace CompanyServer
             }
             catch (Exception)
             {
-                bgo = false;
+                success = false;
             }
-            return bgo;
+            return success;
         }
         public static bool WriteTxtFull(string sTxt)
         {
             // Same as WriteTxt but appends to data.txt, creating it when absent.
-            bool bgo = true;
+            bool success = true;
             try
             {
                 string strFile = System.Windows.Forms.Application.StartupPath + "\\data.txt";
@@ -546,9 +545,9 @@ namespace CompanyServer
             }
             catch (Exception)
             {
-                bgo = false;
+                success = false;
             }
-            return bgo;
+            return success;
         }
         public static string Read()
         {
@@ -616,42 +615,42 @@ namespace CompanyServer
             // Sends the whole file and then the UTF-8 text as the parts file and content of a
             // multipart/form-data body, each only when its argument is non-empty, and returns the
             // reply read as UTF-8; this 1024-byte default buffer is never written.
-            byte[] b1 = new byte[1024];
+            byte[] fileBytes = new byte[1024];
             if (!string.IsNullOrEmpty(filepath))
             {
                 FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read);
-                b1 = new byte[fs.Length];
+                fileBytes = new byte[fs.Length];
                 // The whole file is read into a buffer sized from its length with a single Read
                 // call.
-                fs.Read(b1, 0, Convert.ToInt32(fs.Length));
+                fs.Read(fileBytes, 0, Convert.ToInt32(fs.Length));
                 fs.Close();
             }
-            byte[] b2 = Encoding.UTF8.GetBytes(contentM);
+            byte[] contentBytes = Encoding.UTF8.GetBytes(contentM);
             string Boundary = DateTime.Now.Ticks.ToString("X");
 
-            HttpWebRequest request1 = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-            request1.Method = "POST";
-            request1.ContentType = "multipart/form-data;charset=utf-8;boundary=" + Boundary;
-            using (Stream smWrite = request1.GetRequestStream())
+            request.Method = "POST";
+            request.ContentType = "multipart/form-data;charset=utf-8;boundary=" + Boundary;
+            using (Stream smWrite = request.GetRequestStream())
             {
                 if (!string.IsNullOrEmpty(filepath))
                 {
-                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"file\"; filename=\"" + Path.GetFileName(filepath) + "\"\r\nContent-Type: application/octet-stream", b1);
+                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"file\"; filename=\"" + Path.GetFileName(filepath) + "\"\r\nContent-Type: application/octet-stream", fileBytes);
                 }
                 if (!string.IsNullOrEmpty(contentM))
                 {
-                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"content\"", b2);
+                    WritePart(smWrite, Boundary, "Content-Disposition: form-data; name=\"content\"", contentBytes);
                 }
                 byte[] end = Encoding.UTF8.GetBytes("--" + Boundary + "--\r\n");
                 smWrite.Write(end, 0, end.Length);
             }
 
-            using (HttpWebResponse r1 = (HttpWebResponse)request1.GetResponse())
-            using (Stream rstream1 = r1.GetResponseStream())
-            using (StreamReader sre1 = new StreamReader(rstream1, System.Text.Encoding.GetEncoding("utf-8")))
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (Stream responseStream = response.GetResponseStream())
+            using (StreamReader reader = new StreamReader(responseStream, System.Text.Encoding.GetEncoding("utf-8")))
             {
-                return sre1.ReadToEnd();
+                return reader.ReadToEnd();
             }
         }
         /// <summary>
