@@ -65,11 +65,11 @@ namespace CompanyServer
                                                 "having COUNT(1)=3\r\n" +
                                                 ")x001 group by SchoolCode\r\n";
                             mact.ResetTable(sql);
-                            MDataTable abc = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
-                            foreach (MDataRow abc_row in abc.Rows)
+                            MDataTable schools = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
+                            foreach (MDataRow schoolRow in schools.Rows)
                             {
-                                int allcount = abc_row.Get<int>("allcount", 0);
-                                string SchoolCode = abc_row.Get<string>("SchoolCode", "");
+                                int allcount = schoolRow.Get<int>("allcount", 0);
+                                string SchoolCode = schoolRow.Get<string>("SchoolCode", "");
                                 mact.ResetTable("Report_School");
                                 MDataRow myschool = mact.Select("SchoolCode='" + SqlText(SchoolCode) + "'").Rows[0];
 
@@ -173,11 +173,11 @@ namespace CompanyServer
                                                 "having COUNT(1)=2\r\n" +
                                                 ")x001 group by SchoolCode\r\n";
                             mact.ResetTable(sql);
-                            MDataTable abc = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
-                            foreach (MDataRow abc_row in abc.Rows)
+                            MDataTable schools = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
+                            foreach (MDataRow schoolRow in schools.Rows)
                             {
-                                int allcount = abc_row.Get<int>("allcount", 0);
-                                string SchoolCode = abc_row.Get<string>("SchoolCode", "");
+                                int allcount = schoolRow.Get<int>("allcount", 0);
+                                string SchoolCode = schoolRow.Get<string>("SchoolCode", "");
                                 mact.ResetTable("Report_School");
                                 MDataRow myschool = mact.Select("SchoolCode='" + SqlText(SchoolCode) + "'").Rows[0];
 
@@ -286,13 +286,13 @@ namespace CompanyServer
                                                 "having COUNT(1)=3\r\n" +
                                                 ")x001 group by SchoolCode,Grade,Class\r\n";
                             mact.ResetTable(sql);
-                            MDataTable abc = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
-                            foreach (MDataRow abc_row in abc.Rows)
+                            MDataTable schools = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
+                            foreach (MDataRow schoolRow in schools.Rows)
                             {
-                                int allcount = abc_row.Get<int>("allcount", 0);
-                                string SchoolCode = abc_row.Get<string>("SchoolCode", "");
-                                string Grade = abc_row.Get<string>("Grade", "");
-                                string Class = abc_row.Get<string>("Class", "");
+                                int allcount = schoolRow.Get<int>("allcount", 0);
+                                string SchoolCode = schoolRow.Get<string>("SchoolCode", "");
+                                string Grade = schoolRow.Get<string>("Grade", "");
+                                string Class = schoolRow.Get<string>("Class", "");
 
                                 mact.ResetTable("Report_School");
                                 MDataRow myschool = mact.Select("SchoolCode='" + SqlText(SchoolCode) + "'").Rows[0];
@@ -399,13 +399,13 @@ namespace CompanyServer
                                                 "having COUNT(1)=2\r\n" +
                                                 ")x001 group by SchoolCode,Grade,Class\r\n";
                             mact.ResetTable(sql);
-                            MDataTable abc = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
-                            foreach (MDataRow abc_row in abc.Rows)
+                            MDataTable schools = mact.Select(" allcount >=" + SqlNumber(StandardPeoples)) ?? new MDataTable();
+                            foreach (MDataRow schoolRow in schools.Rows)
                             {
-                                int allcount = abc_row.Get<int>("allcount", 0);
-                                string SchoolCode = abc_row.Get<string>("SchoolCode", "");
-                                string Grade = abc_row.Get<string>("Grade", "");
-                                string Class = abc_row.Get<string>("Class", "");
+                                int allcount = schoolRow.Get<int>("allcount", 0);
+                                string SchoolCode = schoolRow.Get<string>("SchoolCode", "");
+                                string Grade = schoolRow.Get<string>("Grade", "");
+                                string Class = schoolRow.Get<string>("Class", "");
 
                                 mact.ResetTable("Report_School");
                                 MDataRow myschool = mact.Select("SchoolCode='" + SqlText(SchoolCode) + "'").Rows[0];

@@ -107,11 +107,11 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                         }
 
 
-                        string selectdaun = $" schoolcode in ("+ wherein + ")";
-                        var dt001v001 = Action.Select(selectdaun)??new MDataTable();
+                        string wheres = $" schoolcode in ("+ wherein + ")";
+                        var leadersAndPhone = Action.Select(wheres)??new MDataTable();
                         string allphone = string.Empty;
                         int rowscount = 0;
-                        foreach (MDataRow dr in dt001v001.Rows)
+                        foreach (MDataRow dr in leadersAndPhone.Rows)
                         {
                             Action.ResetTable("Report_PhoneMessage_detail");
                             Action.Set("MessageDetailCode", Guid.NewGuid().ToString());
@@ -120,18 +120,18 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             Action.Set("SendCityName", dr.Get<string>("CityName", ""));
                             Action.Set("SendCountyName", dr.Get<string>("CountyName", ""));
                             Action.Set("SchoolCode", dr.Get<string>("SchoolCode", ""));
-                            string phonexa = dr.Get<string>("LContactsPhone", "");
-                            Action.Set("PhoneNumber", phonexa);
-                            if (CheckPhoneIsAble(phonexa))
+                            string phone = dr.Get<string>("LContactsPhone", "");
+                            Action.Set("PhoneNumber", phone);
+                            if (CheckPhoneIsAble(phone))
                             {
-                                allphone += phonexa + ",";
+                                allphone += phone + ",";
                                 if (++rowscount % 100 == 0)
                                 {
-                                    ph = ph + phonexa + "|";
+                                    ph = ph + phone + "|";
                                 }
                                 else
                                 {
-                                    ph = ph + phonexa + ",";
+                                    ph = ph + phone + ",";
                                 }
                             }
                             if (!Action.Insert())
@@ -152,33 +152,33 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             allphone = allphone.TrimEnd(',');
                             ph = ph.TrimEnd(',', '|');
 
-                            string c001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
+                            string content = (HttpUtility.UrlEncode(message001, Encoding.Default));
                             string phspilder = ph.TrimEnd(',');
                             var phspilders = phspilder.Split('|');
                             for (int i = 0; i < phspilders.Length; i++)
                             {
-                                string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilders[i] + "&content=" + c001 + "&reqReport=true";
-                                Root back001 = new Root();
-                                string backs = string.Empty;
+                                string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilders[i] + "&content=" + content + "&reqReport=true";
+                                Root root = new Root();
+                                string json = string.Empty;
                                 try
                                 {
-                                    backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
-                                    back001 = JsonConvert.DeserializeObject<Root>(backs);
-                                    Action.Set("batchId", back001.batchId);
-                                    Action.Set("code", back001.code);
+                                    json = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
+                                    root = JsonConvert.DeserializeObject<Root>(json);
+                                    Action.Set("batchId", root.batchId);
+                                    Action.Set("code", root.code);
                                 }
                                 catch (Exception)
                                 {
-                                    back001 = ReadRoot(backs);
-                                    if (back001 == null)
+                                    root = ReadRoot(json);
+                                    if (root == null)
                                     {
                                         Action.Set("batchId", "");
                                         Action.Set("code", 400);
                                     }
                                     else
                                     {
-                                        Action.Set("batchId", back001.batchId);
-                                        Action.Set("code", back001.code);
+                                        Action.Set("batchId", root.batchId);
+                                        Action.Set("code", root.code);
                                     }
                                 }
                             }
@@ -322,30 +322,30 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!string.IsNullOrEmpty(ph))
                                     {
                                         ph = ph.TrimEnd(',');
-                                        string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
+                                        string content = (HttpUtility.UrlEncode(message001, Encoding.Default));
                                         string phspilder = ph.TrimEnd(',');
-                                        string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
-                                        Root back001 = new Root();
-                                        string backs = string.Empty;
+                                        string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content + "&reqReport=true";
+                                        Root root = new Root();
+                                        string json = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
-                                            back001 = JsonConvert.DeserializeObject<Root>(backs);
-                                            Action.Set("batchId", back001.batchId);
-                                            Action.Set("code", back001.code);
+                                            json = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
+                                            root = JsonConvert.DeserializeObject<Root>(json);
+                                            Action.Set("batchId", root.batchId);
+                                            Action.Set("code", root.code);
                                         }
                                         catch (Exception)
                                         {
-                                            back001 = ReadRoot(backs);
-                                            if (back001 == null)
+                                            root = ReadRoot(json);
+                                            if (root == null)
                                             {
                                                 Action.Set("batchId", "");
                                                 Action.Set("code", 400);
                                             }
                                             else
                                             {
-                                                Action.Set("batchId", back001.batchId);
-                                                Action.Set("code", back001.code);
+                                                Action.Set("batchId", root.batchId);
+                                                Action.Set("code", root.code);
                                             }
                                         }
                                     }
@@ -416,30 +416,30 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                                     if (!string.IsNullOrEmpty(ph))
                                     {
                                         ph = ph.TrimEnd(',');
-                                        string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
+                                        string content = (HttpUtility.UrlEncode(message001, Encoding.Default));
                                         string phspilder = ph.TrimEnd(',');
-                                        string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content001 + "&reqReport=true";
-                                        Root back001 = new Root();
-                                        string backs = string.Empty;
+                                        string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + phspilder + "&content=" + content + "&reqReport=true";
+                                        Root root = new Root();
+                                        string json = string.Empty;
                                         try
                                         {
-                                            backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
-                                            back001 = JsonConvert.DeserializeObject<Root>(backs);
-                                            Action.Set("batchId", back001.batchId);
-                                            Action.Set("code", back001.code);
+                                            json = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
+                                            root = JsonConvert.DeserializeObject<Root>(json);
+                                            Action.Set("batchId", root.batchId);
+                                            Action.Set("code", root.code);
                                         }
                                         catch (Exception)
                                         {
-                                            back001 = ReadRoot(backs);
-                                            if (back001 == null)
+                                            root = ReadRoot(json);
+                                            if (root == null)
                                             {
                                                 Action.Set("batchId", "");
                                                 Action.Set("code", 400);
                                             }
                                             else
                                             {
-                                                Action.Set("batchId", back001.batchId);
-                                                Action.Set("code", back001.code);
+                                                Action.Set("batchId", root.batchId);
+                                                Action.Set("code", root.code);
                                             }
                                         }
                                     }
@@ -529,14 +529,14 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             {
                                 if (SchoolTypeName == "幼儿园" || SchoolTypeName == "托育点")
                                 {
-                                    string selectdaun = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='" + CountyName.Replace("'", "''") + "' and usercode like'%ty'";
-                                    Action.ResetTable(selectdaun);
+                                    string usersql = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='" + CountyName.Replace("'", "''") + "' and usercode like'%ty'";
+                                    Action.ResetTable(usersql);
                                     dtr = Action.Select();
                                 }
                                 else
                                 {
-                                    string selectdaun = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='" + CountyName.Replace("'", "''") + "' and usercode like'%zxx'";
-                                    Action.ResetTable(selectdaun);
+                                    string usersql = @"select * from (select a.* from adf_user a inner join adf_userrole b on a.usercode=b.UserCode where b.RoleCode ='qujk' or b.RoleCode='xianqu')v where CountyName='" + CountyName.Replace("'", "''") + "' and usercode like'%zxx'";
+                                    Action.ResetTable(usersql);
                                     dtr = Action.Select();
                                 }
                                 foreach (var dr1 in dtr.Rows)
@@ -600,30 +600,30 @@ where CONVERT(datetime,CreateDate)>=dateadd(day, -30, getdate()) and  SeedlingCo
                             string message001 = miaomessage.Replace("{学校名称}", r.Get<string>("SchoolName", "")).Replace("{时间}", r.Get<DateTime>("CreateDate", DateTime.Now).ToString("yyyy-MM-dd")).Replace("{苗子名称}", r.Get<string>("SeedlingClaim", ""));
                             Action.ResetTable("Report_PhoneMessage");
 
-                            string content001 = (HttpUtility.UrlEncode(message001, Encoding.Default));
-                            string addStringx = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + curphone + "&content=" + content001 + "&reqReport=true";
+                            string content = (HttpUtility.UrlEncode(message001, Encoding.Default));
+                            string param = "username=" + SmsUsername + "&password=" + SmsPassword + "&destAddr=" + curphone + "&content=" + content + "&reqReport=true";
                             //发送短信开始
-                            Root back001 = new Root();
-                            string backs = string.Empty;
+                            Root root = new Root();
+                            string json = string.Empty;
                             try
                             {
-                                backs = HttpGet(SmsGateway + "/api/http/SendSmsMessage", addStringx);
-                                back001 = JsonConvert.DeserializeObject<Root>(backs);
-                                Action.Set("batchId", back001.batchId);
-                                Action.Set("code", back001.code);
+                                json = HttpGet(SmsGateway + "/api/http/SendSmsMessage", param);
+                                root = JsonConvert.DeserializeObject<Root>(json);
+                                Action.Set("batchId", root.batchId);
+                                Action.Set("code", root.code);
                             }
                             catch (Exception)
                             {
-                                back001 = ReadRoot(backs);
-                                if (back001 == null)
+                                root = ReadRoot(json);
+                                if (root == null)
                                 {
                                     Action.Set("batchId", "");
                                     Action.Set("code", 400);
                                 }
                                 else
                                 {
-                                    Action.Set("batchId", back001.batchId);
-                                    Action.Set("code", back001.code);
+                                    Action.Set("batchId", root.batchId);
+                                    Action.Set("code", root.code);
                                 }
                             }
                             Action.Set("MessageCode", MessageCode);
