@@ -656,19 +656,19 @@ group by a.Contacts,a.ContactsPhone,a.SchoolLeaders,a.LContactsPhone,a.CityName,
                             maction.Set("SendCityName", rows.Get<string>("CityName", ""));
                             maction.Set("SendCountyName", rows.Get<string>("CountyName", ""));
                             maction.Set("SchoolCode", rows.Get<string>("SchoolCode", ""));
-                            var m = rows.Get<string>("ContactsPhone", "");
-                            maction.Set("PhoneNumber", m);
-                            if (CheckPhoneIsAble(m))
+                            var ph = rows.Get<string>("ContactsPhone", "");
+                            maction.Set("PhoneNumber", ph);
+                            if (CheckPhoneIsAble(ph))
                             {
-                                Phonenum = Phonenum + m + ",";
+                                Phonenum = Phonenum + ph + ",";
                                 //每隔100条 一个
                                 if (++n % 100 == 0)
                                 {
-                                    pnumber = pnumber + m + "|";
+                                    pnumber = pnumber + ph + "|";
                                 }
                                 else
                                 {
-                                    pnumber = pnumber + m + ",";
+                                    pnumber = pnumber + ph + ",";
                                 }
                             }
 
